@@ -6,13 +6,13 @@ using UnityEngine;
 public class AIAnimation : MonoBehaviour {
     public bool hasWeapon = true;
     public AIMovement aiMovement = new AIMovement();
-    public AINoLocomotion aiNoLocomotion = new AINoLocomotion();
+    public AnimalNoLocomotion aiNoLocomotion = new AnimalNoLocomotion();
     public Transform spine;
     public AIAnims[] aiAnims  = new AIAnims[1];
-    public AIDamage aiDamage = new AIDamage();
-    public AIJumping aiJumping = new AIJumping();
-    public AIIdle aiIdle = new AIIdle();
-    public AILeftHand aiLeftHand = new AILeftHand();
+    public TPSDamage aiDamage = new TPSDamage();
+    public TPSJumping aiJumping = new TPSJumping();
+    public TPSIdle aiIdle = new TPSIdle();
+    public TPSLeftHand aiLeftHand = new TPSLeftHand();
     [HideInInspector]
     public bool aim;
     [HideInInspector]

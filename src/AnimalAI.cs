@@ -57,7 +57,7 @@ public class AnimalAI : MonoBehaviour
 	AnimationClip attackAnimation = null;
 	float vol;
 
-	public AnimalMovement animalMovement = new AnimalMovement();
+	public AIMovement animalMovement = new AIMovement();
 	public string locomotionAnim = "locomotion";
 	public AnimalNoLocomotion animalNoLocomotion = new AnimalNoLocomotion();
 	public bool useAttackAnim = false;
@@ -1344,3 +1344,5 @@ public class AnimalAI : MonoBehaviour
 			a.Play(locomotionAnim);
 	}
 }
+
+public enum AnimalPathType { None, Internal, AStar }

@@ -98,3 +98,13 @@ public class AnimalDamage
         this.impactForce = 0.02f;
     }
 }
+
+/// <summary>
+/// Animal controller <br></br>
+/// Jump and fall settings, with the jump clips the animal picks from at random
+/// </summary>
+[Serializable]
+public class AnimalJumping : TPSJumping
+{
+    public AnimationClip[] jumpAnim;
+}

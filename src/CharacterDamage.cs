@@ -70,10 +70,10 @@ public class CharacterDamage : MonoBehaviour
 	
 	public virtual void Update()
 	{
-		// Underwater when this sum is below the water level; the sum adds half the collider height
-		// to both position and bounds centre.
+		// Underwater when the collider's top (its world-space bounds centre plus half its height)
+		// is below the water level.
 		if(underwaterScript!=null)
-			underWater =  t.position.y + collider.bounds.size.y*0.5f + 
+			underWater =  collider.bounds.size.y*0.5f + 
 						collider.bounds.center.y < underwaterScript.waterLevel;
 		
 		if(regenerateHealth || underwaterDamage)

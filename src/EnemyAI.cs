@@ -812,3 +812,10 @@ public class EnemyAI : MonoBehaviour
         return target;
     }
 }
+
+public enum EnemyPathType
+{
+    None,
+    Internal,
+    AStar
+}

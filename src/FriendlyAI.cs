@@ -979,3 +979,5 @@ public virtual
 void Main () {
 }
 }
+
+public enum FriendlyPathType { None, Internal, AStar }

@@ -29,7 +29,7 @@ public class SwitchWeapons : MonoBehaviour
     {
         // Every slot polls this button. Only the slot whose indices contain player.currentWeapon
         // acts on it.
-        if (Input.GetButtonDown("SwitchWeapon"))
+        if (Input.GetButtonDown("SwitchWeapon") && (player.currentWeapon == primaryIndex || player.currentWeapon == secondaryIndex))
         {
             SwitchWeapon();
         }
@@ -37,10 +37,9 @@ public class SwitchWeapons : MonoBehaviour
 
     public virtual void SwitchWeapon()
     {
-        if (player.currentWeapon == primaryIndex || player.currentWeapon == secondaryIndex)
-        {
-            // Toggles: secondary goes to primary, anything else goes to secondary. If both indices
-            // are equal, nothing changes.
+            // Toggles: primary goes to secondary, anything else (secondary, or another slot's
+            // weapon when a key selects this slot) goes to primary. If both indices are equal,
+            // nothing changes.
             if (player.currentWeapon != primaryIndex)
             {
                 SelectPrimary();
@@ -49,7 +48,6 @@ public class SwitchWeapons : MonoBehaviour
             {
                 SelectSecondary();
             }
-        }
     }
 
     public virtual void SwitchCurrentWeapon()
