@@ -27,10 +27,10 @@ namespace UnityEngine
         public WrapMode wrapMode;
         public AnimationBlendMode blendMode;
         public bool enabled;
-        public List<Transform> mixingTransforms = new List<Transform>();
 
         public float length { get { return clip.length; } }
-        public void AddMixingTransform(Transform mix) { mixingTransforms.Add(mix); }
+        /// <summary>Nothing is animated here, so the mask is not kept.</summary>
+        public void AddMixingTransform(Transform mix) { }
     }
 
     public class Animation : Behaviour
@@ -41,7 +41,6 @@ namespace UnityEngine
         /// <summary>The state of that name, or null.</summary>
         public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
 
-        public bool isPlaying { get { return states.Exists(s => s.enabled); } }
         public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
         public void AddClip(AnimationClip clip, string newName)
@@ -191,10 +190,7 @@ namespace UnityEngine
         }
     }
 
-    public class Material : Object
-    {
-        public Color color = Color.white;
-    }
+    public class Material : Object { }
 
     public class Renderer : Component
     {
@@ -202,10 +198,7 @@ namespace UnityEngine
         public Material material;
     }
 
-    public class Camera : Behaviour
-    {
-        public float fieldOfView = 60;
-    }
+    public class Camera : Behaviour { }
 
     public class NavMeshPath
     {

@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Scene.Destroy(obj, 0); }
         public static void Destroy(Object obj, float t) { Scene.Destroy(obj, t); }
-        public static Object Instantiate(Object original) { return Scene.Instantiate(original, null, Quaternion.identity); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Scene.Instantiate(original, position, rotation); }
 
         public static Object FindObjectOfType(Type type)
@@ -96,8 +95,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type need in new[] { r.m_Type0, r.m_Type1 })
-                    if (need != null && GetComponent(need) == null) AddComponent(need);
+                if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             var c = (Component)Activator.CreateInstance(type);
             c.owner = this;
             components.Add(c);
@@ -117,7 +115,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-        public Component[] GetComponents(Type type) { return Collect<Component>(type, false, false); }
         public T[] GetComponents<T>() { return Collect<T>(typeof(T), false, false); }
 
         public Component GetComponentInChildren(Type type)
@@ -127,7 +124,6 @@ namespace UnityEngine
         }
 
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect<Component>(type, true, includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect<T>(typeof(T), true, includeInactive); }
 
         T[] Collect<T>(Type type, bool children, bool includeInactive)
@@ -165,10 +161,6 @@ namespace UnityEngine
         public Animation animation { get { return GetComponent<Animation>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public GUIText guiText { get { return GetComponent<GUIText>(); } }
-        public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
     }
 
     public class Component : Object
@@ -183,11 +175,9 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 
         public void SendMessage(string methodName) { owner.SendMessage(methodName); }
@@ -203,10 +193,6 @@ namespace UnityEngine
         public Animation animation { get { return owner.animation; } }
         public Collider collider { get { return owner.collider; } }
         public Renderer renderer { get { return owner.renderer; } }
-        public Rigidbody rigidbody { get { return owner.rigidbody; } }
-        public Camera camera { get { return owner.camera; } }
-        public GUIText guiText { get { return owner.guiText; } }
-        public GUITexture guiTexture { get { return owner.guiTexture; } }
 
         /// <summary>Engine components' own work when they come alive or stop.</summary>
         internal virtual void OnLive(bool live) { }
@@ -234,7 +220,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine_Auto(IEnumerator routine) { return Scene.StartRoutine(this, routine); }
         public Coroutine StartCoroutine(string methodName) { return Scene.StartRoutine(this, methodName, null, false); }
         public Coroutine StartCoroutine(string methodName, object value) { return Scene.StartRoutine(this, methodName, value, true); }
-        public void StopAllCoroutines() { Scene.StopRoutines(this); }
     }
 
     public class Transform : Component
@@ -290,8 +275,7 @@ namespace UnityEngine
         }
 
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
 

@@ -18,7 +18,7 @@ namespace UnityEngine
             get
             {
                 for (Transform t = transform; t != null; t = t.parent)
-                    if (t.rigidbody != null) return t.rigidbody;
+                    if (t.GetComponent<Rigidbody>() != null) return t.GetComponent<Rigidbody>();
                 return null;
             }
         }
@@ -40,14 +40,11 @@ namespace UnityEngine
         public override Bounds bounds { get { return new Bounds(transform.position + center, Vector3.one * radius * 2); } }
     }
 
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-
     public class CharacterController : Collider
     {
         public float height = 2;
         public float radius = 0.5f;
         public Vector3 center;
-        public float stepOffset = 0.3f;
         public bool detectCollisions = true;
         [NonSerialized] public bool isGrounded;
         [NonSerialized] public Vector3 velocity;
@@ -62,26 +59,24 @@ namespace UnityEngine
         /// OnControllerColliderHit), then down or up; the bottom stops on the top of a collider
         /// under it. Triggers entered get OnTriggerEnter on both objects.
         /// </summary>
-        public CollisionFlags Move(Vector3 motion)
+        public void Move(Vector3 motion)
         {
             Transform t = transform;
             Vector3 start = t.position;
             Bounds before = bounds;
             var hits = new List<Collider>();
-            var flags = CollisionFlags.None;
             t.position = start + new Vector3(motion.x, 0, motion.z);
             foreach (Collider c in Physics.Solids(this))
             {
                 Bounds b = c.bounds, me = bounds;
                 if (!me.Intersects(b)) continue;
-                if (b.max.y <= me.min.y + stepOffset)
+                if (b.max.y <= me.min.y + 0.3f)
                 {
                     t.position += Vector3.up * (b.max.y - me.min.y);
                     continue;
                 }
                 t.position = new Vector3(start.x, t.position.y, start.z);
                 hits.Add(c);
-                flags |= CollisionFlags.Sides;
             }
             float bottom = bounds.min.y;
             t.position += Vector3.up * motion.y;
@@ -101,12 +96,11 @@ namespace UnityEngine
                 {
                     t.position += Vector3.up * (ground - me.min.y);
                     isGrounded = true;
-                    flags |= CollisionFlags.Below;
                 }
             }
             // Hits are reported during the move, while velocity is still the last move's.
             foreach (Collider c in hits)
-                SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = c, controller = this, moveDirection = motion.normalized, point = c.bounds.center }, SendMessageOptions.DontRequireReceiver);
+                SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = c, moveDirection = motion.normalized }, SendMessageOptions.DontRequireReceiver);
             velocity = Time.deltaTime > 0 ? (t.position - start) / Time.deltaTime : Vector3.zero;
             foreach (Collider c in Physics.All())
                 if (c.isTrigger && c != this && bounds.Intersects(c.bounds) && !before.Intersects(c.bounds))
@@ -114,19 +108,13 @@ namespace UnityEngine
                     SendMessage("OnTriggerEnter", c, SendMessageOptions.DontRequireReceiver);
                     c.SendMessage("OnTriggerEnter", this, SendMessageOptions.DontRequireReceiver);
                 }
-            return flags;
         }
     }
 
     public class ControllerColliderHit
     {
         public Collider collider;
-        public CharacterController controller;
         public Vector3 moveDirection;
-        public Vector3 point;
-
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
     }
 
     public class Rigidbody : Component
@@ -181,9 +169,7 @@ namespace UnityEngine
             }
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction) { RaycastHit hit; return Raycast(origin, direction, out hit); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance) { RaycastHit hit; return Raycast(origin, direction, out hit, distance); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(origin, direction, out hit, Mathf.Infinity); }
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance) { return Raycast(origin, direction, out hit, distance, DefaultRaycastLayers); }
 
         /// <summary>
@@ -222,9 +208,7 @@ namespace UnityEngine
             return hit.collider != null;
         }
 
-        public static bool Linecast(Vector3 start, Vector3 end) { RaycastHit hit; return Linecast(start, end, out hit); }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { RaycastHit hit; return Linecast(start, end, out hit, layerMask); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit) { return Linecast(start, end, out hit, DefaultRaycastLayers); }
+        public static bool Linecast(Vector3 start, Vector3 end) { RaycastHit hit; return Linecast(start, end, out hit, DefaultRaycastLayers); }
 
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hit, int layerMask)
         {

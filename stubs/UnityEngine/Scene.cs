@@ -15,8 +15,9 @@ namespace UnityEngine
         public static readonly List<string> errors = new List<string>();
 
         /// <summary>
-        /// A scene load: clears the level, then runs build. Objects and components made there wait
-        /// until build returns, so the inspector fields it sets are there before any Awake.
+        /// A scene load: clears the level (Random starts its sequence again), then runs build.
+        /// Objects and components made there wait until build returns, so the inspector fields it
+        /// sets are there before any Awake.
         /// </summary>
         public static void Load(Action build)
         {
@@ -67,6 +68,7 @@ namespace UnityEngine
             frame = 0;
             Time.Reset();
             Input.Reset();
+            Random.seed = 0;
             Screen.lockCursor = false;
             AudioListener.volume = 1;
             Physics.ignored.Clear();
@@ -390,12 +392,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The fields the serializer keeps: public or [SerializeField], not [NonSerialized]; all of the engine's own.</summary>
+        /// <summary>The fields the serializer keeps: public ones, not [NonSerialized]; all of the engine's own.</summary>
         static IEnumerable<FieldInfo> Fields(Type type)
         {
             for (Type t = type; t != null && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || t.Namespace == "UnityEngine"))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || t.Namespace == "UnityEngine"))
                         yield return f;
         }
 

@@ -11,21 +11,18 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float timeSinceLevelLoad { get; private set; }
         public static float timeScale = 1;
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
             deltaTime = dt * timeScale;
             time += deltaTime;
             timeSinceLevelLoad += deltaTime;
-            frameCount++;
         }
 
         internal static void Reset()
         {
             time = deltaTime = timeSinceLevelLoad = 0;
             timeScale = 1;
-            frameCount = 0;
         }
     }
 
@@ -47,7 +44,6 @@ namespace UnityEngine
         public static bool GetButtonDown(string name) { return down.Contains(name); }
         public static bool GetButton(string name) { return held.Contains(name); }
         public static bool GetKeyDown(string name) { return down.Contains(name); }
-        public static bool GetKey(string name) { return held.Contains(name); }
 
         public static float GetAxis(string name)
         {
@@ -80,7 +76,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine(message); }
 
         public static void LogError(object message)
         {
@@ -106,15 +101,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1;
+        public Type m_Type0;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 }
