@@ -205,16 +205,10 @@ namespace UnityEngine
             return StartRoutine(owner, (IEnumerator)m.Invoke(owner, m.GetParameters().Length == 1 ? new[] { value } : null));
         }
 
-        internal static void StopRoutines(MonoBehaviour owner)
+        static void StopRoutines(Component owner)
         {
             foreach (Coroutine r in routines.ToArray())
-                if (r.owner == owner) r.Kill();
-        }
-
-        static void StopRoutines(Component c)
-        {
-            var b = c as MonoBehaviour;
-            if (b != null) StopRoutines(b);
+                if (ReferenceEquals(r.owner, owner)) r.Kill();
         }
 
         // Messages and callbacks
