@@ -1,6 +1,5 @@
 using UnityEngine;
 
-[AddComponentMenu("Shooter Engine/Enemy/AI Weapons")]
 public class AIWeapons : MonoBehaviour {
 	public int weaponIndex;					// The current weapon
 	public UniversalGun[] universalWeapons;	// One gun a weapon; only the current one is active

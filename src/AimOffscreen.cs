@@ -1,6 +1,5 @@
 using UnityEngine;
 
-[AddComponentMenu("Shooter Engine/Enemy/Aim Offscreen")]
 public class AimOffscreen : MonoBehaviour {
 	public Transform target;				// Set by the AI when it shoots
 	

@@ -5,7 +5,6 @@ public class CustomTargetSettings {
 	public Transform customTarget;			// What the weapon aims at
 }
 
-[AddComponentMenu("Shooter Engine/Enemy/Aim Weapons")]
 public class AimWeapons : MonoBehaviour {
 	public bool on = true;					// The AI turns this on while it shoots
 	public CustomTargetSettings customTargetSettings = new CustomTargetSettings();

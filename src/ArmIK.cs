@@ -7,7 +7,6 @@ public class Arm {
 	public float adjustment;				// 0 leaves the hand to the animation, 1 puts it on aimWeapon
 }
 
-[AddComponentMenu("Shooter Engine/Enemy/Arm IK")]
 public class ArmIK : MonoBehaviour {
 	public Arm[] arms;						// AIAnimation sets arms[0].adjustment
 	

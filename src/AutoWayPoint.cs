@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-[AddComponentMenu("Shooter Engine/Enemy/Auto Way Point")]
 public class AutoWayPoint : MonoBehaviour {
 	// Every live waypoint, of all groups
 	public static List<AutoWayPoint> waypoints = new List<AutoWayPoint>();

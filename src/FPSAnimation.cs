@@ -1,7 +1,6 @@
 using UnityEngine;
 
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Player/FPS Animation")]
 public class FPSAnimation : MonoBehaviour {
 	[HideInInspector] public bool underWater;
 	private Transform head;

@@ -4,6 +4,5 @@ using UnityEngine;
 /// Marks the player's first-person camera; Player and FPSAnimation find it by this component.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Player/FPS Camera")]
 public class FPSCamera : MonoBehaviour {
 }

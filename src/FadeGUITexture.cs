@@ -5,7 +5,6 @@ using UnityEngine;
 /// </summary>
 [System.Serializable]
 [RequireComponent(typeof(GUITexture))]
-[AddComponentMenu("Shooter Engine/GUI/Fade GUI Texture")]
 public class FadeGUITexture : MonoBehaviour {
 	public float fadeSpeed = 2.0f;
 	private GUITexture gui;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-[AddComponentMenu("Shooter Engine/Enemy/Foot Prints")]
 public class FootPrints : MonoBehaviour {
 	public GameObject footprint;			// Spawned at a foot on each step
 	public Transform leftFoot;

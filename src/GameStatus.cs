@@ -4,7 +4,6 @@ using UnityEngine;
 /// The game's totals, kept in static fields so every script reads them without a reference.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Level/Game Status")]
 public class GameStatus : MonoBehaviour {
 	public static int itemsFound;
 	public static int itemsOnLevel;

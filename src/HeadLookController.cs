@@ -1,6 +1,5 @@
 using UnityEngine;
 
-[AddComponentMenu("Shooter Engine/Enemy/Head Look Controller")]
 public class HeadLookController : MonoBehaviour {
 	public BendingSegment[] segments;
 	public NonAffectedJoints[] nonAffectedJoints;

@@ -4,7 +4,6 @@ using UnityEngine;
 /// Sits beside a GUIText or a GUITexture and hides it while the game is paused.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/GUI/Hide GUI When Paused")]
 public class HideGuiWhenPaused : MonoBehaviour {
 	public virtual void DidPause(bool pause) {
 		GetComponent<GUIElement>().enabled = !pause;

@@ -5,7 +5,6 @@ using System.Collections;
 /// One a level: finds the player, counts the level's characters and starts its totals at 0.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Level/Level Status")]
 public class LevelStatus : MonoBehaviour {
 	public static GameObject playerObject;
 	public static Player player;

@@ -5,7 +5,6 @@ using System.Collections;
 /// A checkpoint: the player and respawning characters come back at currentRespawn.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Level/Respawn")]
 public class Respawn : MonoBehaviour {
 	public static Respawn currentRespawn;
 	

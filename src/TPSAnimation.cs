@@ -2,7 +2,6 @@ using UnityEngine;
 
 [System.Serializable]
 [RequireComponent(typeof(CharacterController))]
-[AddComponentMenu("Shooter Engine/Player/TPS Animation")]
 public class TPSAnimation : MonoBehaviour {
 	[HideInInspector] public bool underWater;
 	private CharacterController controller;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 [System.Serializable]
 [RequireComponent(typeof(GUIText))]
-[AddComponentMenu("Shooter Engine/GUI/Timed Fade Text")]
 public class TimedFadeText : MonoBehaviour {
 	public float showTime = 3.0f;
 	public float fadeSpeed = 1.0f;

@@ -4,7 +4,6 @@ using UnityEngine;
 /// One a level with water: whatever is below waterLevel is under water.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Level/Underwater Effects")]
 public class UnderwaterEffects : MonoBehaviour {
 	public float waterLevel;
 }

@@ -6,7 +6,6 @@ using System.Collections;
 /// broadcasts Fire every frame of a burst.
 /// </summary>
 [System.Serializable]
-[AddComponentMenu("Shooter Engine/Weapons/Universal Gun")]
 public class UniversalGun : MonoBehaviour {
 	public int bulletsPerClip = 30;
 	public int bulletsLeft = 30;

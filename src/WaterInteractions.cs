@@ -1,7 +1,6 @@
 using UnityEngine;
 
 // On a child of the AI at head height
-[AddComponentMenu("Shooter Engine/Enemy/Water Interactions")]
 public class WaterInteractions : MonoBehaviour {
 	[HideInInspector] public bool inWater;			// The feet are below the water level
 	[HideInInspector] public float waterDepth;		// Water level over the feet
