@@ -71,7 +71,7 @@ static class Program
             { "enemies", gui.enemiesGUI.text },
             { "bosses", gui.bossesGUI.text },
             { "score", gui.scoreGUI.text },
-            { "info", gui.infoTextGUI.color.a > 0 ? gui.infoTextGUI.text : "" },
+            { "info", gui.infoTextGUI.enabled && gui.infoTextGUI.color.a > 0 ? gui.infoTextGUI.text : "" },
             { "window", gameOver.enabled ? gameOver.text : "" },
         };
         var changed = new List<string>();
@@ -160,7 +160,7 @@ static class Program
         p.weapons[2].weapon.scopeTexture = Texture("scope");
         Slot(weapons, "Slot 0", guns[0], 0, null, 0);
         Slot(weapons, "Slot 1", guns[1], 1, guns[2], 2);
-        Slot(weapons, "Slot 2", guns[3], 3, null, 0);
+        Slot(weapons, "Slot 2", guns[3], 3, null, 3);
 
         GameObject corpse = Host.Prefab(Child(null, "Dead player", Vector3.zero));
         corpse.AddComponent<TimedObjectDestructor>();
@@ -178,7 +178,8 @@ static class Program
         gui.burstModeGUI = Text(hud, "Burst");
         gui.bulletsLeftGUI = Text(hud, "Bullets");
         gui.clipsGUI = Text(hud, "Clips");
-        gui.infoTextGUI = Text(hud, "Info");
+        // No HideGuiWhenPaused: at death the info text shows "You are dead" while the rest is hidden.
+        gui.infoTextGUI = Child(hud, "Info", Vector3.zero).AddComponent<GUIText>();
         gui.infoTextGUI.gameObject.AddComponent<TimedFadeText>();
         gui.healthGUI = Bar(hud, "Health", null);
         gui.oxigenGUI = Bar(hud, "Oxygen", null);
