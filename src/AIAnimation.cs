@@ -229,7 +229,7 @@ public class AIAnimation : MonoBehaviour {
                     a[aiJumping.jumpingAnimation.name].wrapMode = WrapMode.ClampForever;
                 }
             }
-            else if (!grounded && aiJumping.fallingTimer > aiJumping.fallTimeThreshold) {
+            else if (!grounded && aiJumping.fallingTimer >= aiJumping.fallTimeThreshold) {
                 aiJumping.fallingTimer += Time.deltaTime;
 
                 // The landing sound is armed only after more than half a second of falling.

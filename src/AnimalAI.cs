@@ -381,7 +381,7 @@ public class AnimalAI : MonoBehaviour
 					a[animalJumping.jumpingAnimation.name].wrapMode = WrapMode.ClampForever;
 				}
 			}
-			else if (!grounded && animalJumping.fallingTimer > animalJumping.fallTimeThreshold)	
+			else if (!grounded && animalJumping.fallingTimer >= animalJumping.fallTimeThreshold)	
 			{
 				animalJumping.fallingTimer += Time.deltaTime;
 

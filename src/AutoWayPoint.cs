@@ -8,7 +8,7 @@ public class AutoWayPoint : MonoBehaviour {
 	public float pauseTime = 3.0f;			// Time an AI waits at this waypoint
 	public string groupName = "Shared";		// AIs walk only between waypoints of their waypointsGroupName
 	
-	// Waypoints of this group that can be seen from this one, worked out in Start
+	// Waypoints of this group with a clear line to or from this one, worked out in Start
 	[HideInInspector]
 	public List<AutoWayPoint> connected = new List<AutoWayPoint>();
 	
@@ -23,7 +23,7 @@ public class AutoWayPoint : MonoBehaviour {
 	public virtual void Start () {
 		connected.Clear();
 		foreach(AutoWayPoint w in waypoints)
-			if(w != this && w.groupName == groupName && !Physics.Linecast(transform.position, w.transform.position))
+			if(w != this && w.groupName == groupName && (!Physics.Linecast(transform.position, w.transform.position) || !Physics.Linecast(w.transform.position, transform.position)))
 				connected.Add(w);
 	}
 	

@@ -6,6 +6,7 @@ public class HeadLookController : MonoBehaviour {
 	public Transform targetTransform;		// The AI sets what to look at; none eases back to rest
 	
 	Transform[][] chains;					// Each segment's joints, lastTransform first
+	Quaternion[] jointRotations;			// The non-affected joints' rest poses
 	
 	public virtual void Start () {
 		chains = new Transform[segments.Length][];
@@ -26,14 +27,17 @@ public class HeadLookController : MonoBehaviour {
 			s.referenceLookDir = b.InverseTransformDirection(transform.forward);
 			s.referenceUpDir = b.InverseTransformDirection(transform.up);
 		}
+		jointRotations = new Quaternion[nonAffectedJoints.Length];
+		for(int j=0; j<jointRotations.Length; j++) jointRotations[j] = nonAffectedJoints[j].joint.localRotation;
 	}
 	
 	public virtual void LateUpdate () {
-		// Each chain bends from its rest pose.
+		// Each chain, and each non-affected joint, bends from its rest pose.
 		for(int k=0; k<segments.Length; k++)
 			for(int i=0; i<chains[k].Length; i++) chains[k][i].localRotation = segments[k].origRotations[i];
 		
 		Quaternion[] kept = new Quaternion[nonAffectedJoints.Length];
+		for(int j=0; j<kept.Length; j++) nonAffectedJoints[j].joint.localRotation = jointRotations[j];
 		for(int j=0; j<kept.Length; j++) kept[j] = nonAffectedJoints[j].joint.rotation;
 		
 		for(int k=0; k<segments.Length; k++)

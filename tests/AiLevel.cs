@@ -6,13 +6,13 @@ static class AiLevel
     public static AnimationClip Clip(string name) { return new AnimationClip { name = name, length = 1 }; }
     public static AudioClip Sound(string name, float length = 0.1f) { return new AudioClip { name = name, length = length }; }
 
-    /// <summary>Runs frames for that long; true when seen held in any of them. Scripts must log no error.</summary>
-    public static bool Go(float seconds, System.Func<bool> seen = null)
+    /// <summary>Runs frames of step for that long; true when seen held in any of them. Scripts must log no error.</summary>
+    public static bool Go(float seconds, System.Func<bool> seen = null, float step = 0.02f)
     {
         bool any = false;
-        for (float t = 0; t < seconds; t += 0.02f)
+        for (float t = 0; t < seconds; t += step)
         {
-            Host.Frame(0.02f);
+            Host.Frame(step);
             any |= seen != null && seen();
         }
         Xunit.Assert.Empty(Host.errors);
