@@ -33,8 +33,9 @@ public class AiTests
             World(new Vector3(0, 1, 300));
             Waypoint(new Vector3(0, 0.5f, 0));
             Waypoint(new Vector3(10, 0.5f, 0), 3);
-            // Beside the first waypoint: a body on the line between them would hide them from each other.
-            e = Ai<EnemyAI>(Vector3.forward);
+            // On the first waypoint, facing away from the second: it lies exactly behind along x.
+            e = Ai<EnemyAI>(Vector3.zero);
+            e.transform.LookAt(Vector3.left);
             AIAnimation an = e.GetComponent<AIAnimation>();
             an.aiIdle.idleAnimations = new[] { Clip("idle") };
             an.aiIdle.idleTimeThreshold = 1;
@@ -84,15 +85,17 @@ public class AiTests
         EnemyAI e = null; GameObject wall = null;
         Host.Load(() =>
         {
-            World(new Vector3(0, 1, 20));
+            World(new Vector3(6, 1, 20));
             e = Ai<EnemyAI>(Vector3.zero);
-            e.searchTimeMin = e.searchTimeMax = 2;
-            wall = Box(new Vector3(0, 1, 17), new Vector3(4, 4, 0.5f));
+            e.searchTimeMin = e.searchTimeMax = 3;
+            wall = Box(new Vector3(0, 1, 17), new Vector3(12, 4, 0.5f));
             wall.SetActive(false);
         });
-        float maxZ = 0;
-        Go(8, () => { if (Z(e) > 5) wall.SetActive(true); maxZ = Math.Max(maxZ, Z(e)); return false; });
+        float maxZ = 0, maxX = 0;
+        Go(9, () => { if (Z(e) > 5) wall.SetActive(true); maxZ = Math.Max(maxZ, Z(e)); maxX = Math.Max(maxX, e.transform.position.x); return false; });
         Assert.True(maxZ > 13);
+        // Searching at a slant into the wall, it slid along it toward the player's x.
+        Assert.True(maxX > 5.3f);
         Assert.Equal(2, Speed(e));
         Assert.True(Z(e) < maxZ - 3);
     }
@@ -337,7 +340,7 @@ public class AiTests
     [Theory]
     [InlineData(2, false, 100)]
     [InlineData(12, true, 50)]
-    [InlineData(25, true, 0)]
+    [InlineData(20, true, 0)]
     public void N1_AiJumpAndFall(float height, bool landingSound, float hitPoints)
     {
         EnemyAI e = null;
@@ -353,7 +356,7 @@ public class AiTests
         });
         CharacterDamage cd = e.GetComponent<CharacterDamage>();
         AudioSource au = e.audio;
-        Assert.True(Go(2, () => au.animation.IsPlaying("jump")));
+        Assert.True(Go(2, () => au.animation.IsPlaying("jump"), 1 / 60f));
         Assert.Equal(landingSound, au.oneShots.Exists(s => s.name == "thud"));
         Assert.Equal(hitPoints, cd.hitPoints);
     }
@@ -459,8 +462,10 @@ public class AiTests
                 h.segments[i] = new BendingSegment { firstTransform = spine.transform, lastTransform = Child(neck, "Head", Vector3.up * 0.3f).transform, effect = 1 - i * 0.5f };
             }
             h.targetTransform = Child(go, "Target", new Vector3(10, 1.7f, 0)).transform;
+            h.nonAffectedJoints = new[] { new NonAffectedJoints { joint = Child(h.segments[0].lastTransform.gameObject, "Jaw", Vector3.forward * 0.1f).transform } };
         });
         Go(3);
+        Assert.Equal(0, Vector3.Angle(Vector3.forward, h.nonAffectedJoints[0].joint.forward), 0);
         Assert.Equal(60, Vector3.Angle(Vector3.forward, h.segments[0].lastTransform.forward), 0);
         Assert.Equal(30, Vector3.Angle(Vector3.forward, h.segments[1].lastTransform.forward), 0);
         Assert.True(h.segments[0].lastTransform.forward.x > 0);

@@ -55,7 +55,7 @@ namespace UnityEngine
             float angle = Angle(a, b);
             if (angle < 1e-3f) return Lerp(a, b, t);
             Vector3 axis = Cross(a, b);
-            if (axis.sqrMagnitude < 1e-10f) axis = Cross(a, Math.Abs(a.x) < 0.9f ? right : up);
+            if (axis.sqrMagnitude < 1e-10f) axis = Math.Abs(a.normalized.y) < 0.9f ? up : Cross(a, right);
             float length = Mathf.Lerp(a.magnitude, b.magnitude, t);
             return Quaternion.AngleAxis(angle * t, axis) * a.normalized * length;
         }

@@ -55,9 +55,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Moves by motion: sideways until something blocks it (reported through
-        /// OnControllerColliderHit), then down or up; the bottom stops on the top of a collider
-        /// under it. Triggers entered get OnTriggerEnter on both objects.
+        /// Moves by motion: along x, then along z, each dropped where something blocks it
+        /// (reported through OnControllerColliderHit), so a slanted move slides along a wall; then
+        /// down or up; the bottom stops on the top of a collider under it. Triggers entered get
+        /// OnTriggerEnter on both objects.
         /// </summary>
         public void Move(Vector3 motion)
         {
@@ -65,18 +66,22 @@ namespace UnityEngine
             Vector3 start = t.position;
             Bounds before = bounds;
             var hits = new List<Collider>();
-            t.position = start + new Vector3(motion.x, 0, motion.z);
-            foreach (Collider c in Physics.Solids(this))
+            foreach (Vector3 step in new[] { new Vector3(motion.x, 0, 0), new Vector3(0, 0, motion.z) })
             {
-                Bounds b = c.bounds, me = bounds;
-                if (!me.Intersects(b)) continue;
-                if (b.max.y <= me.min.y + 0.3f)
+                Vector3 from = t.position;
+                t.position = from + step;
+                foreach (Collider c in Physics.Solids(this))
                 {
-                    t.position += Vector3.up * (b.max.y - me.min.y);
-                    continue;
+                    Bounds b = c.bounds, me = bounds;
+                    if (!me.Intersects(b)) continue;
+                    if (b.max.y <= me.min.y + 0.3f)
+                    {
+                        t.position += Vector3.up * (b.max.y - me.min.y);
+                        continue;
+                    }
+                    t.position = new Vector3(from.x, t.position.y, from.z);
+                    if (!hits.Contains(c)) hits.Add(c);
                 }
-                t.position = new Vector3(start.x, t.position.y, start.z);
-                hits.Add(c);
             }
             float bottom = bounds.min.y;
             t.position += Vector3.up * motion.y;
