@@ -118,9 +118,9 @@ public class AIAnimation : MonoBehaviour {
                     }
                     else if (aiNoLocomotion.hasNoLocomotion) a["idleAnimation" + x].layer = 1;
                     a["idleAnimation" + x].wrapMode = WrapMode.ClampForever;
+                    aiIdle.doWaiting = true;
                 }
             }
-            aiIdle.doWaiting = true;
         }
         a.playAutomatically = false;
         if (aiNoLocomotion.hasNoLocomotion){
@@ -246,7 +246,10 @@ public class AIAnimation : MonoBehaviour {
             // ends.
             if (!waiting && Time.time > aiIdle.idleTimer + aiIdle.idleTimeThreshold || waiting && a[aiIdle.waitingAnimation].time >= a[aiIdle.waitingAnimation].length) {
 
-                int randomIndex = Random.Range(0, aiIdle.idleAnimations.Length);
+                // Empty slots have no clip, so the pick is drawn again until it lands on a clip.
+                int randomIndex;
+                do randomIndex = Random.Range(0, aiIdle.idleAnimations.Length);
+                while (aiIdle.idleAnimations[randomIndex] == null);
                 aiIdle.waitingAnimation = a["idleAnimation" + randomIndex].name;
                 a[aiIdle.waitingAnimation].time = 0;
                 a.CrossFade(aiIdle.waitingAnimation, 0.3f);
@@ -276,14 +279,16 @@ public class AIAnimation : MonoBehaviour {
 
         if (aiNoLocomotion.hasNoLocomotion){
             Vector3 relativeVelocity = t.InverseTransformDirection(controller.velocity);
+            // Without a weapon the first set of clips is used, as on landing.
+            int weaponIndex = hasWeapon ? aiWeapons.weaponIndex : 0;
             if (velocityMagnitude <= aiMovement.minMovementSpeed)
-                a.CrossFade(aiAnims[aiWeapons.weaponIndex].noLocomotionStand.name, 0.3f);
+                a.CrossFade(aiAnims[weaponIndex].noLocomotionStand.name, 0.3f);
             else if (cm.movement.maxForwardSpeed <= aiMovement.walkSpeed) {
-                a.CrossFade(aiAnims[aiWeapons.weaponIndex].noLocomotionWalk.name, 0.3f);
+                a.CrossFade(aiAnims[weaponIndex].noLocomotionWalk.name, 0.3f);
                 // Playback follows real speed against walkSpeed, clamped to 0.5..2. For example,
                 // at walkSpeed 2 and velocity 3 the speed is 1.5 times the multiplier. Moving
                 // backwards flips the sign so the clip plays in reverse.
-                a[aiAnims[aiWeapons.weaponIndex].noLocomotionWalk.name].speed = aiNoLocomotion.speedMultiplier * Mathf.Clamp(velocityMagnitude / aiMovement.walkSpeed, 0.5f, 2) * Mathf.Sign(relativeVelocity.z);
+                a[aiAnims[weaponIndex].noLocomotionWalk.name].speed = aiNoLocomotion.speedMultiplier * Mathf.Clamp(velocityMagnitude / aiMovement.walkSpeed, 0.5f, 2) * Mathf.Sign(relativeVelocity.z);
 
                 if (grounded && Time.time > aiNoLocomotion.footstepTimer){
                     // Feet alternate through swapFoot. Without a left foot every print goes to the
@@ -298,11 +303,11 @@ public class AIAnimation : MonoBehaviour {
                     BroadcastMessage("OnFootStrike", SendMessageOptions.DontRequireReceiver);
                     // A walk cycle has two steps, so the next step is half a cycle away at the
                     // current playback speed. A 1.2 s clip at speed 1.5 gives a step every 0.4 s.
-                    aiNoLocomotion.footstepTimer = Time.time + (0.5f * a[aiAnims[aiWeapons.weaponIndex].noLocomotionWalk.name].length / Mathf.Abs(a[aiAnims[aiWeapons.weaponIndex].noLocomotionWalk.name].speed));
+                    aiNoLocomotion.footstepTimer = Time.time + (0.5f * a[aiAnims[weaponIndex].noLocomotionWalk.name].length / Mathf.Abs(a[aiAnims[weaponIndex].noLocomotionWalk.name].speed));
                 }
             } else if (cm.movement.maxForwardSpeed > aiMovement.walkSpeed) {
-                a.CrossFade(aiAnims[aiWeapons.weaponIndex].noLocomotionRun.name, 0.3f);
-                a[aiAnims[aiWeapons.weaponIndex].noLocomotionRun.name].speed = aiNoLocomotion.speedMultiplier * Mathf.Clamp(velocityMagnitude / aiMovement.runSpeed, 0.5f, 2) * Mathf.Sign(relativeVelocity.z);
+                a.CrossFade(aiAnims[weaponIndex].noLocomotionRun.name, 0.3f);
+                a[aiAnims[weaponIndex].noLocomotionRun.name].speed = aiNoLocomotion.speedMultiplier * Mathf.Clamp(velocityMagnitude / aiMovement.runSpeed, 0.5f, 2) * Mathf.Sign(relativeVelocity.z);
 
                 if (grounded && Time.time > aiNoLocomotion.footstepTimer){
                     if (aiNoLocomotion.leftFoot != null && aiNoLocomotion.swapFoot) {
@@ -313,7 +318,7 @@ public class AIAnimation : MonoBehaviour {
                         aiNoLocomotion.swapFoot = !aiNoLocomotion.swapFoot;
                     }
                     BroadcastMessage("OnFootStrike", SendMessageOptions.DontRequireReceiver);
-                    aiNoLocomotion.footstepTimer = Time.time + (0.5f * a[aiAnims[aiWeapons.weaponIndex].noLocomotionRun.name].length / Mathf.Abs(a[aiAnims[aiWeapons.weaponIndex].noLocomotionRun.name].speed));
+                    aiNoLocomotion.footstepTimer = Time.time + (0.5f * a[aiAnims[weaponIndex].noLocomotionRun.name].length / Mathf.Abs(a[aiAnims[weaponIndex].noLocomotionRun.name].speed));
                 }
             }
         }

@@ -182,10 +182,9 @@ public class AnimalAI : MonoBehaviour
 					else if (animalNoLocomotion.hasNoLocomotion)
 						a["idleAnimation" + b].layer = 1;
 					a["idleAnimation" + b].wrapMode = WrapMode.ClampForever;
+					animalIdle.doWaiting = true;
 				}
 			}
-			
-			animalIdle.doWaiting = true;
 		}
 		
 		// Directional sets are all-or-nothing. If back, left or right is empty, the front set is
@@ -269,6 +268,8 @@ public class AnimalAI : MonoBehaviour
 	public virtual void OnDisable ()
 	{
 		wasDetected = false;
+		// OnEnable starts the loops again.
+		StopAllCoroutines();
 	}
 	
 	public virtual IEnumerator FindPlayer ()
@@ -409,7 +410,10 @@ public class AnimalAI : MonoBehaviour
 			// non-empty.
 			if ((!waiting && Time.time > animalIdle.idleTimer + animalIdle.idleTimeThreshold) || (waiting && !(a[animalIdle.waitingAnimation].time < a[animalIdle.waitingAnimation].length)))
 			{
-				int b = Random.Range(0, animalIdle.idleAnim.Length);
+				// Empty slots have no clip, so the pick is drawn again until it lands on a clip.
+				int b;
+				do b = Random.Range(0, animalIdle.idleAnim.Length);
+				while (animalIdle.idleAnim[b] == null);
 				animalIdle.waitingAnimation = a["idleAnimation" + b].name;
 				a[animalIdle.waitingAnimation].time = 0;
 				a.CrossFade(animalIdle.waitingAnimation, 0.3f);
@@ -513,6 +517,8 @@ public class AnimalAI : MonoBehaviour
 			// Destinations are dropped up to 50 units onto gridProjectionMask ground, so points in
 			// the air map onto walkable surfaces.
 			b = GridProjection(destination, 50.0f);
+			// The agent does not move the body, so it is kept where the body is.
+			agent.nextPosition = t.position;
 			if (Time.time > internalRepathTimer)
 			{
 				agent.destination = b;
@@ -800,12 +806,12 @@ public class AnimalAI : MonoBehaviour
 				
 				if (!animalNoLocomotion.hasNoLocomotion && cd.hitPoints > 0)
 					a.CrossFade(locomotionAnim, 0.1f);
-			
-				// With jumpWhenAttack, attack is cleared later by AttackPlayer once the target is
-				// outside jumpRange.
-				if (!jumpWhenAttack)
-					attack = false;
 			}
+			
+			// With jumpWhenAttack, attack is cleared later by AttackPlayer once the target is
+			// outside jumpRange.
+			if (!jumpWhenAttack)
+				attack = false;
 		}
 	}
 	
@@ -910,7 +916,7 @@ public class AnimalAI : MonoBehaviour
 							// Moves back along the target direction by retreatDistance - distance.
 							// Since distance is within jumpRange, a retreatDistance larger than
 							// jumpRange always yields a point behind the animal.
-							var retreatPosition = t.position - targetDirection * (retreatDistance - distance);
+							var retreatPosition = t.position - targetDirection.normalized * (retreatDistance - distance);
 							yield return StartCoroutine("Retreat", retreatPosition);
 					
 							if (retreatBackwards)

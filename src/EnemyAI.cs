@@ -208,8 +208,10 @@ public class EnemyAI : MonoBehaviour
 
     public virtual void OnDisable()
     {
-        // Detection is cleared so a re-enabled enemy starts undetected.
+        // Detection is cleared so a re-enabled enemy starts undetected, and its loops stop, since
+        // OnEnable starts them again.
         this.wasDetected = false;
+        this.StopAllCoroutines();
     }
 
     public virtual IEnumerator FindPlayer()
@@ -247,6 +249,8 @@ public class EnemyAI : MonoBehaviour
         if (this.usePathfinding == EnemyPathType.Internal)
         {
             projected = this.GridProjection(destination, 50f);
+            // The agent does not move the body, so it is kept where the body is.
+            this.agent.nextPosition = this.t.position;
             // Repaths are throttled, and the 0.75 to 1.25 factor staggers enemies. A rate of 0.5
             // gives 0.375 to 0.625 seconds between destination updates. Between them,
             // steeringTarget follows the existing path.

@@ -161,13 +161,16 @@ public virtual
 void OnDisable () {
 	
 	wasDetected = false;
+	// OnEnable starts the loops again.
+	StopAllCoroutines();
 }
 
 // Find player
 public virtual 
 IEnumerator FindPlayer () {
 	
-	while(Time.timeSinceLevelLoad <= 0) yield return true;
+	// Waits at least one frame, so Start has run even when enabled after the level loaded.
+	do yield return true; while(Time.timeSinceLevelLoad <= 0);
 	
 	// Aim behaviours are switched off before patrolling, since only Shoot turns them on.
 	if(aimWeapons.Length!=0)	// We need to disable all aim weapon behaviours at this time
@@ -202,6 +205,8 @@ void FindPath (Vector3 destination) {
 	if(usePathfinding == FriendlyPathType.Internal)
 	{
 		projectedPosition = GridProjection(destination, 50);
+		// The agent does not move the body, so it is kept where the body is.
+		agent.nextPosition = t.position;
 		
 		if(Time.time > internalRepathTimer)
 		{
@@ -803,7 +808,7 @@ IEnumerator MaySpeak (AudioClip[] sound, AudioClip[] transmitted, float delay) {
 		}
 		
 		if(sound.Length!=0 && sound[index]!=null) yield return new WaitForSeconds(sound[index].length);
-		else if(transmitted[index]!=null) yield return new WaitForSeconds(transmitted[index].length);
+		else if(transmitted.Length!=0 && transmitted[index]!=null) yield return new WaitForSeconds(transmitted[index].length);
 		
 		playing = false;
 	}
@@ -876,8 +881,9 @@ void MoveBackwards(Vector3 position) {
 public virtual 
 AutoWayPoint PickNextWaypoint(AutoWayPoint currentWaypoint)
 {
-	// When fleeing, the preferred direction points away from the enemy and is not normalized. That
-	// only scales every score alike, so the ranking is the same.
+	// When fleeing, the preferred direction points away from the enemy and is not normalized, so a
+	// score can fall below -10 when the enemy is over ten units away: a waypoint lying well toward
+	// it is then never picked.
 	Vector3 ourDirection = closestEnemy != null && danger && !aiAnim.underWater ? t.position - closestEnemy.position : t.TransformDirection(Vector3.forward);
 	AutoWayPoint bestWaypoint = currentWaypoint;
 	// Starting at -10, below any possible dot product of -1, means any other candidate wins. With
@@ -950,7 +956,7 @@ IEnumerator IndexedSpeak (AudioClip sound, AudioClip transmitted, float delay) {
 		}
 		
 		if(sound != null) yield return new WaitForSeconds(sound.length);
-		else yield return new WaitForSeconds(transmitted.length);
+		else if(transmitted != null) yield return new WaitForSeconds(transmitted.length);
 		
 		playing = false;
 	}

@@ -9,7 +9,7 @@ public class Player : MonoBehaviour {
     
     public PlayerGUI playerGUI = new PlayerGUI();
     
-    public Weapons[] weapons = new Weapons[1];
+    public Weapons[] weapons = new Weapons[2];
     
     /// <summary>
     /// Index into weapons; the HUD reads weapons[currentWeapon] every frame, so it must stay within

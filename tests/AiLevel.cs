@@ -47,7 +47,6 @@ static class AiLevel
         p.AddComponent<CharacterController>();
         p.AddComponent<AudioSource>();
         Player pl = p.AddComponent<Player>();
-        pl.weapons = new Weapons[2];
         pl.playerHealth.regenerateHealth = false;
         p.AddComponent<FPSAnimation>();
         Child(p, "Camera", Vector3.up * 0.7f).AddComponent<FPSCamera>();
@@ -66,9 +65,9 @@ static class AiLevel
     /// <summary>
     /// A character with feet at pos, its brain T (EnemyAI, FriendlyAI or AnimalAI) seeing from
     /// a lookFrom child tagged as the root. Humans get AIAnimation and AIWeapons with one gun
-    /// (UniversalGun and AimWeapons).
+    /// (UniversalGun and AimWeapons); unarmed, AIAnimation has no weapon and there is no AIWeapons.
     /// </summary>
-    public static T Ai<T>(Vector3 pos, string tag = "Enemy") where T : MonoBehaviour
+    public static T Ai<T>(Vector3 pos, string tag = "Enemy", bool armed = true) where T : MonoBehaviour
     {
         var go = new GameObject(typeof(T).Name) { tag = tag };
         go.transform.position = pos;
@@ -88,7 +87,8 @@ static class AiLevel
             UniversalGun u = gun.AddComponent<UniversalGun>();
             u.damage = 1;
             gun.AddComponent<AimWeapons>();
-            go.AddComponent<AIWeapons>().universalWeapons = new[] { u };
+            an.hasWeapon = armed;
+            if (armed) go.AddComponent<AIWeapons>().universalWeapons = new[] { u };
         }
         T brain = go.AddComponent<T>();
         typeof(T).GetField("lookFrom").SetValue(brain, look.transform);

@@ -37,7 +37,7 @@ public class AiTests
             e = Ai<EnemyAI>(Vector3.zero);
             e.transform.LookAt(Vector3.left);
             AIAnimation an = e.GetComponent<AIAnimation>();
-            an.aiIdle.idleAnimations = new[] { Clip("idle") };
+            an.aiIdle.idleAnimations = new[] { Clip("idle"), null };
             an.aiIdle.idleTimeThreshold = 1;
         });
         float maxX = 0;
@@ -58,6 +58,10 @@ public class AiTests
             e.gameObject.AddComponent<HeadLookController>();
             Child(e.gameObject, "Offscreen", Vector3.up).AddComponent<AimOffscreen>();
         });
+        // Disabled, it neither patrols nor attacks; enabled again, it starts over.
+        e.enabled = false;
+        Assert.False(Go(1.5f, () => e.animation.IsPlaying("aiming0")));
+        e.enabled = true;
         Assert.True(Go(1.5f, () => e.animation.IsPlaying("aiming0")));
         Transform gun = e.GetComponentInChildren<AimWeapons>().transform;
         Assert.Equal(p.transform, gun.GetComponent<AimWeapons>().customTargetSettings.customTarget);
@@ -151,7 +155,11 @@ public class AiTests
             f = Ai<FriendlyAI>(Vector3.zero, "Friend");
             f.playerDetectionSound = new[] { Sound("hi") };
             f.playerDetectionTransmit = new[] { Sound("radio") };
+            Host.Prefab(f.gameObject);
         });
+        // Spawned after the level has loaded: OnEnable runs before Start.
+        Go(0.02f);
+        f = (FriendlyAI)UnityEngine.Object.Instantiate(f, Vector3.zero, Quaternion.identity);
         Go(5);
         Assert.InRange(Z(f), 9, 10);
         Assert.Equal("hi", f.audio.clip.name);
@@ -174,11 +182,16 @@ public class AiTests
             f = Ai<FriendlyAI>(Vector3.zero, "Friend");
             f.enemyDetectionSound = new[] { Sound("contact") };
             f.enemyDeadSound = new[] { Sound("got him") };
+            // A heads-up line with no clip and no radio line says nothing and holds up no other line.
+            f.beforeShootSound = new AudioClip[] { null };
             e = Ai<EnemyAI>(new Vector3(0, 0, 15));
             e.enabled = false;
             e.GetComponent<CharacterDamage>().hitPoints = 2;
             e.GetComponent<CharacterDamage>().regenerateHealth = false;
         });
+        f.enabled = false;
+        Assert.False(Go(2, () => Heard(f, "contact")));
+        f.enabled = true;
         Assert.True(Go(5, () => Heard(f, "contact")));
         Assert.True(e == null);
         Assert.Equal("got him", f.audio.clip.name);
@@ -203,6 +216,11 @@ public class AiTests
         Assert.True(f.audio.isPlaying);
         Assert.Equal("b", f.audio.clip.name);
         Assert.Equal("rb", p.audio.oneShots.Single().name);
+        Go(1);
+        f.conversationSound = new AudioClip[] { null };
+        f.conversationTransmit = new AudioClip[0];
+        f.Conversation(0, 0);
+        Go(0.5f);
     }
 
     [Fact]
@@ -215,7 +233,7 @@ public class AiTests
             Waypoint(new Vector3(0, 0.5f, 0));
             Waypoint(new Vector3(10, 0.5f, 0), 3);
             a = Ai<AnimalAI>(Vector3.forward);
-            a.animalIdle.idleAnim = new[] { Clip("idle") };
+            a.animalIdle.idleAnim = new[] { Clip("idle"), null };
             a.animalIdle.idleTimeThreshold = 1;
         });
         float maxX = 0;
@@ -368,7 +386,7 @@ public class AiTests
         Host.Load(() =>
         {
             World(new Vector3(0, 1, 300));
-            e = Ai<EnemyAI>(Vector3.zero);
+            e = Ai<EnemyAI>(Vector3.zero, armed: false);
             e.enabled = false;
             AIAnimation an = e.GetComponent<AIAnimation>();
             an.aiNoLocomotion.hasNoLocomotion = true;

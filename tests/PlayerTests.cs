@@ -111,6 +111,20 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
+	public void P6_HudWithTheDefaultWeapons() {
+		Player p = null;
+		Host.Load(() => {
+			p = AiLevel.World(Vector3.up);
+			p.playerGUI.crosshairGUI = new GameObject("Crosshair").AddComponent<GUITexture>();
+			p.playerGUI.healthGUI = new GameObject("Health").AddComponent<GUITexture>();
+			p.playerGUI.healthGUI.pixelInset = new Rect(0, 0, 200, 20);
+		});
+		p.SendMessage("ApplyDamage", Hit(30, Vector3.zero));
+		Host.Frame(0.02f);
+		Assert.Equal(140, p.playerGUI.healthGUI.pixelInset.xMax, 0);
+	}
+
+	[Fact]
 	public void P7_Regeneration() {
 		var l = PlayerLevel.Load();
 		l.health.hitPoints = 50;

@@ -211,6 +211,8 @@ namespace UnityEngine
         public bool updatePosition = true;
         public bool updateRotation = true;
         [NonSerialized] public NavMeshPath path = new NavMeshPath();
+        /// <summary>The agent's simulated position; this one simulates no movement, so it only keeps what is set.</summary>
+        [NonSerialized] public Vector3 nextPosition;
 
         public Vector3 destination
         {

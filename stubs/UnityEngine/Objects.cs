@@ -220,6 +220,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine_Auto(IEnumerator routine) { return Scene.StartRoutine(this, routine); }
         public Coroutine StartCoroutine(string methodName) { return Scene.StartRoutine(this, methodName, null, false); }
         public Coroutine StartCoroutine(string methodName, object value) { return Scene.StartRoutine(this, methodName, value, true); }
+        public void StopAllCoroutines() { Scene.StopRoutines(this); }
     }
 
     public class Transform : Component

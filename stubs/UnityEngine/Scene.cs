@@ -205,7 +205,7 @@ namespace UnityEngine
             return StartRoutine(owner, (IEnumerator)m.Invoke(owner, m.GetParameters().Length == 1 ? new[] { value } : null));
         }
 
-        static void StopRoutines(Component owner)
+        internal static void StopRoutines(Component owner)
         {
             foreach (Coroutine r in routines.ToArray())
                 if (ReferenceEquals(r.owner, owner)) r.Kill();
