@@ -1120,7 +1120,7 @@ public class AnimalAI : MonoBehaviour
 		var furthest = -10.0f;
 		// While patrolling, only connected waypoints are candidates. In danger, every waypoint is.
 		// If no other candidate exists, the current one is returned.
-		IEnumerable candidates = !danger ? (IEnumerable)currentWaypoint.connected : (IEnumerable)AutoWayPoint.waypoints;
+		IEnumerable candidates = !danger ? currentWaypoint.connected : AutoWayPoint.waypoints;
 		
 		foreach (AutoWayPoint waypoint in candidates)
 		{

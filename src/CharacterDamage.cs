@@ -62,7 +62,7 @@ public class CharacterDamage : MonoBehaviour
 	public virtual void Start()
 	{
 		player = LevelStatus.playerObject.transform;
-		controller = this.GetComponent(typeof(CharacterController)) as CharacterController;
+		controller = GetComponent<CharacterController>();
 		underwaterScript = FindObjectOfType(typeof(UnderwaterEffects)) as UnderwaterEffects;
 		vol = audio.volume;
 	}
@@ -360,7 +360,7 @@ public class CharacterDamage : MonoBehaviour
 			coms = GetComponents<Behaviour>();
 		
 		foreach(var i in coms)
-			if(i!=this as Behaviour)
+			if(i!=this)
 				i.enabled = !hide;
 		
 		for(int j=0; j<t.childCount; j++)

@@ -179,12 +179,12 @@ public class EnemyAI : MonoBehaviour
     {
         this.t = this.transform;
         this.initialPosition = this.t.position;
-        this.aiAnim = this.GetComponent<AIAnimation>() as AIAnimation;
-        this.headLookControl = this.GetComponent<HeadLookController>() as HeadLookController;
-        this.aiWeapons = this.GetComponent<AIWeapons>() as AIWeapons;
-        this.aimWeapons = this.GetComponentsInChildren<AimWeapons>(true) as AimWeapons[];
-        this.aimOffscreen = this.GetComponentInChildren<AimOffscreen>() as AimOffscreen;
-        this.agent = this.GetComponent<NavMeshAgent>() as NavMeshAgent;
+        this.aiAnim = this.GetComponent<AIAnimation>();
+        this.headLookControl = this.GetComponent<HeadLookController>();
+        this.aiWeapons = this.GetComponent<AIWeapons>();
+        this.aimWeapons = this.GetComponentsInChildren<AimWeapons>(true);
+        this.aimOffscreen = this.GetComponentInChildren<AimOffscreen>();
+        this.agent = this.GetComponent<NavMeshAgent>();
         if (this.agent != null)
         {
             // The agent only plans the route here. Movement goes through aiAnim toward
@@ -203,7 +203,7 @@ public class EnemyAI : MonoBehaviour
         this.currDistance = this.shootRange;
         this.danger = false;
         this.playing = false;
-        this.StartCoroutine_Auto(this.FindPlayer());
+        this.StartCoroutine(this.FindPlayer());
     }
 
     public virtual void OnDisable()
@@ -226,7 +226,7 @@ public class EnemyAI : MonoBehaviour
                 aimWeapon.on = false;
             }
         }
-        this.StartCoroutine_Auto(this.Patrol());
+        this.StartCoroutine(this.Patrol());
     }
 
     public virtual void Update()
@@ -245,7 +245,7 @@ public class EnemyAI : MonoBehaviour
         {
             return;
         }
-        Vector3 projected = default(Vector3);
+        Vector3 projected;
         if (this.usePathfinding == EnemyPathType.Internal)
         {
             projected = this.GridProjection(destination, 50f);
@@ -307,13 +307,13 @@ public class EnemyAI : MonoBehaviour
                 {
                     // StopAttack runs up to its first yield straight away, so danger is already
                     // true when the waypoint logic below runs this frame.
-                    this.StartCoroutine_Auto(this.StopAttack());
+                    this.StartCoroutine(this.StopAttack());
                 }
                 else
                 {
                     if (this.detectionSound.Length != 0 && Time.time > this.detectionTimer)
                     {
-                        this.StartCoroutine_Auto(this.MaySpeak(this.detectionSound, 0.3f));
+                        this.StartCoroutine(this.MaySpeak(this.detectionSound, 0.3f));
                         this.detectionTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * this.detectionInterval;
                     }
                     if (this.shootEnemies)
@@ -331,7 +331,7 @@ public class EnemyAI : MonoBehaviour
                     this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, 0f, Time.deltaTime * 3f);
                 }
             }
-            Vector3 waypointPosition = default(Vector3);
+            Vector3 waypointPosition;
             if (waypoint == null)
             {
                 waypointPosition = this.initialPosition;
@@ -402,7 +402,7 @@ public class EnemyAI : MonoBehaviour
             this.danger = true;
             if (!this.aiAnim.underWater && this.panicSound.Length != 0 && Time.time > this.panicTimer && !this.playing)
             {
-                this.StartCoroutine_Auto(this.MaySpeak(this.panicSound, 0.3f));
+                this.StartCoroutine(this.MaySpeak(this.panicSound, 0.3f));
                 this.panicTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * this.panicInterval;
             }
             timeout -= Time.deltaTime;
@@ -424,7 +424,7 @@ public class EnemyAI : MonoBehaviour
         {
             return false;
         }
-        RaycastHit hit = default(RaycastHit);
+        RaycastHit hit;
         // The first hit must be the target's own transform, so anything in lookFromLayerMask lying
         // between lookFrom and the target's pivot blocks sight. The range check above measures
         // from t, not from lookFrom.
@@ -470,7 +470,7 @@ public class EnemyAI : MonoBehaviour
             {
                 for (int i = 0; i < this.headLookControl.segments.Length; i++)
                 {
-                    this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, (float)((!this.headLookControl.segments[i].useForAiming) ? 0 : 1), Time.deltaTime * 6f);
+                    this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, (!this.headLookControl.segments[i].useForAiming) ? 0f : 1f, Time.deltaTime * 6f);
                 }
             }
             this.RotateTowards(this.target.position);
@@ -503,7 +503,7 @@ public class EnemyAI : MonoBehaviour
             {
                 for (int i = 0; i < this.headLookControl.segments.Length; i++)
                 {
-                    this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, (float)((!this.headLookControl.segments[i].useForAiming) ? 0 : 1), Time.deltaTime * 6f);
+                    this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, (!this.headLookControl.segments[i].useForAiming) ? 0f : 1f, Time.deltaTime * 6f);
                 }
             }
             this.RotateTowards(this.target.position);
@@ -533,7 +533,7 @@ public class EnemyAI : MonoBehaviour
             {
                 // This is the reverse of the blend in Shoot: segments used for aiming fade to 0
                 // and the others back to 1.
-                this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, (float)((!this.headLookControl.segments[i].useForAiming) ? 1 : 0), Time.deltaTime * 3f);
+                this.headLookControl.segments[i].effect = Mathf.Lerp(this.headLookControl.segments[i].effect, (!this.headLookControl.segments[i].useForAiming) ? 1f : 0f, Time.deltaTime * 3f);
             }
         }
         this.animation.Stop("aiming" + this.aiWeapons.weaponIndex);
@@ -560,7 +560,7 @@ public class EnemyAI : MonoBehaviour
             {
                 if (this.playerDeadSound.Length != 0 && Time.time > this.playerDeadTimer)
                 {
-                    this.StartCoroutine_Auto(this.MaySpeak(this.playerDeadSound, 0.3f));
+                    this.StartCoroutine(this.MaySpeak(this.playerDeadSound, 0.3f));
                     this.playerDeadTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * this.playerDeadInterval;
                 }
                 this.wasDetected = false;
@@ -602,7 +602,7 @@ public class EnemyAI : MonoBehaviour
                     this.currDistance = this.dontComeCloserRange;
                     if (this.beforeShootSound.Length != 0 && Time.time > this.beforeShootTimer)
                     {
-                        this.StartCoroutine_Auto(this.MaySpeak(this.beforeShootSound, 0.1f));
+                        this.StartCoroutine(this.MaySpeak(this.beforeShootSound, 0.1f));
                         this.beforeShootTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * this.beforeShootInterval;
                     }
                     this.RotateTowards(lastVisiblePlayerPosition);
@@ -619,7 +619,7 @@ public class EnemyAI : MonoBehaviour
                 {
                     if (this.beforeShootSound.Length != 0 && Time.time > this.beforeShootTimer)
                     {
-                        this.StartCoroutine_Auto(this.MaySpeak(this.beforeShootSound, 0.1f));
+                        this.StartCoroutine(this.MaySpeak(this.beforeShootSound, 0.1f));
                         this.beforeShootTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * this.beforeShootInterval;
                     }
                     this.RotateTowards(lastVisiblePlayerPosition);
@@ -697,7 +697,7 @@ public class EnemyAI : MonoBehaviour
             }
             if (this.searchSound.Length != 0 && Time.time > this.searchTimer)
             {
-                this.StartCoroutine_Auto(this.MaySpeak(this.searchSound, 0.5f));
+                this.StartCoroutine(this.MaySpeak(this.searchSound, 0.5f));
                 this.searchTimer = Time.time + UnityEngine.Random.Range(0.75f, 1.25f) * this.searchInterval;
             }
             this.aiAnim.SetSpeed(this.aiAnim.aiMovement.runSpeed);
@@ -739,7 +739,7 @@ public class EnemyAI : MonoBehaviour
         // In danger, candidates come from every waypoint, regardless of waypointsGroupName, and
         // forward points away from the target. Otherwise only waypoints connected to the current
         // one are considered, favouring those ahead.
-        IEnumerable candidates = this.danger ? (IEnumerable)AutoWayPoint.waypoints : (IEnumerable)currentWaypoint.connected;
+        IEnumerable candidates = this.danger ? AutoWayPoint.waypoints : currentWaypoint.connected;
         foreach (AutoWayPoint candidate in candidates)
         {
             Vector3 direction = Vector3.Normalize(candidate.transform.position - this.t.position);
@@ -806,7 +806,7 @@ public class EnemyAI : MonoBehaviour
 
     public virtual Vector3 GridProjection(Vector3 target, float gridProjectionDist)
     {
-        RaycastHit hit = default(RaycastHit);
+        RaycastHit hit;
         if (Physics.Raycast(target, -Vector3.up, out hit, gridProjectionDist, this.gridProjectionMask.value))
         {
             Debug.DrawRay(target, -Vector3.up * hit.distance, Color.cyan);

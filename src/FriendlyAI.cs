@@ -785,8 +785,6 @@ IEnumerator MaySpeak (AudioClip[] sound, AudioClip[] transmitted, float delay) {
 	{
 		playing = true;
 		
-		index = new int();
-
 		// One index serves both arrays, so the entries pair up. When both arrays are filled,
 		// transmitted needs at least as many entries as sound.
 		if(sound.Length!=0) index = UnityEngine.Random.Range(0,sound.Length);

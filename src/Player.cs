@@ -95,15 +95,15 @@ public class Player : MonoBehaviour {
     
     public virtual void Awake() {
         t = transform;
-        controller = ((CharacterController)(GetComponent(typeof(CharacterController))));
-        fpsCam = ((FPSCamera)(GetComponentInChildren(typeof(FPSCamera))));
-        tpsCam = ((TPSCamera)(GetComponentInChildren(typeof(TPSCamera))));
-        fpsAnim = ((FPSAnimation)(GetComponent(typeof(FPSAnimation))));
-        tpsAnim = ((TPSAnimation)(GetComponent(typeof(TPSAnimation))));
+        controller = GetComponent<CharacterController>();
+        fpsCam = GetComponentInChildren<FPSCamera>();
+        tpsCam = GetComponentInChildren<TPSCamera>();
+        fpsAnim = GetComponent<FPSAnimation>();
+        tpsAnim = GetComponent<TPSAnimation>();
         gameStatus = ((GameStatus)(FindObjectOfType(typeof(GameStatus))));
         levelStateMachine = ((LevelStatus)(FindObjectOfType(typeof(LevelStatus))));
         timeScaler = ((SlowMo)(FindObjectOfType(typeof(SlowMo))));
-        playerWeapons = ((PlayerWeapons)(GetComponentInChildren(typeof(PlayerWeapons))));
+        playerWeapons = GetComponentInChildren<PlayerWeapons>();
         switchWeapons = GetComponentsInChildren<SwitchWeapons>();
         if ((gameStatus == null)) {
             Debug.Log("GameStatus script not found!");
@@ -118,7 +118,7 @@ public class Player : MonoBehaviour {
         // The corpse's lifetime equals deadTime, so it disappears as the respawn wait ends.
         if (((playerHealth.deadReplacement != null) 
                     && (playerHealth.deadReplacement.GetComponent(typeof(TimedObjectDestructor)) != null))) {
-            ((TimedObjectDestructor)(playerHealth.deadReplacement.GetComponent(typeof(TimedObjectDestructor)))).timeOut = playerHealth.deadTime;
+            playerHealth.deadReplacement.GetComponent<TimedObjectDestructor>().timeOut = playerHealth.deadTime;
         }
         if ((playerGUI.scopeGUI != null)) {
             if ((playerGUI.scopeGUI.texture != null)) {
@@ -139,7 +139,7 @@ public class Player : MonoBehaviour {
             playerGUI.healthGUIWidth = playerGUI.healthGUI.pixelInset.width;
         }
         if ((playerGUI.oxigenGUI != null)) {
-            playerGUI.oxigenFadeGUI = ((FadeGUITexture)(playerGUI.oxigenGUI.GetComponent(typeof(FadeGUITexture))));
+            playerGUI.oxigenFadeGUI = playerGUI.oxigenGUI.GetComponent<FadeGUITexture>();
             playerGUI.oxigenGUIWidth = playerGUI.oxigenGUI.pixelInset.width;
         }
         // Taken once here; every later sound uses this volume.
@@ -155,7 +155,7 @@ public class Player : MonoBehaviour {
             // Attaches to the first-person camera when present, otherwise to the third-person one.
             playerHealth.damageFXgo.transform.parent = (((fpsCam != null) ? fpsCam.transform : tpsCam.transform));
             playerHealth.damageFXgo.transform.localPosition = Vector3.zero;
-            playerHealth.damageFXau = ((AudioSource)(playerHealth.damageFXgo.AddComponent(typeof(AudioSource))));
+            playerHealth.damageFXau = playerHealth.damageFXgo.AddComponent<AudioSource>();
             // This source ignores the listener volume, so the damage loop stays audible while
             // DamageAudioFX turns AudioListener.volume down.
             playerHealth.damageFXau.ignoreListenerVolume = true;
@@ -384,7 +384,7 @@ public class Player : MonoBehaviour {
             controller.detectCollisions = false;
         }
         if (playerHealth.deadReplacement) {
-            Transform go = default(Transform);
+            Transform go;
             if ((fpsAnim != null)) {
                 // The first-person corpse is raised by deadOffsetY. The third-person corpse copies
                 // the player's pose instead.
@@ -561,7 +561,7 @@ public class Player : MonoBehaviour {
 
     public virtual void InfoText(string text) {
         if ((playerGUI.infoTextGUI != null)) {
-            ((TimedFadeText)(playerGUI.infoTextGUI.GetComponent(typeof(TimedFadeText)))).Fade(text);
+            playerGUI.infoTextGUI.GetComponent<TimedFadeText>().Fade(text);
         }
     }
 
@@ -588,7 +588,7 @@ public class Player : MonoBehaviour {
 
     public virtual void HideGUI(bool hide) {
         hideGUI = hide;
-        HideGuiWhenPaused[] go = ((HideGuiWhenPaused[])(FindObjectsOfType(typeof(HideGuiWhenPaused)) as HideGuiWhenPaused[]));
+        HideGuiWhenPaused[] go = FindObjectsOfType(typeof(HideGuiWhenPaused)) as HideGuiWhenPaused[];
         foreach (HideGuiWhenPaused hider in go) {
             hider.DidPause(hide);
         }

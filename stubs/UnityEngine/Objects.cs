@@ -217,7 +217,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Scene.StartRoutine(this, routine); }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return Scene.StartRoutine(this, routine); }
         public Coroutine StartCoroutine(string methodName) { return Scene.StartRoutine(this, methodName, null, false); }
         public Coroutine StartCoroutine(string methodName, object value) { return Scene.StartRoutine(this, methodName, value, true); }
         public void StopAllCoroutines() { Scene.StopRoutines(this); }
