@@ -978,10 +978,6 @@ Vector3 GridProjection (Vector3 target, float gridProjectionDist) {
 	
 	return position;
 }
-
-public virtual 
-void Main () {
-}
 }
 
 public enum FriendlyPathType { None, Internal, AStar }

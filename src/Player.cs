@@ -752,7 +752,4 @@ public class Player : MonoBehaviour {
             ++i;
         }
     }
-
-    public virtual void Main() {
-    }
 }

@@ -19,10 +19,6 @@ public class PlayerWeapons : MonoBehaviour
 
     private bool previousWeapon;
 
-    public PlayerWeapons()
-    {
-    }
-
     public virtual void Start()
     {
         player = transform.root.GetComponentInChildren<Player>();

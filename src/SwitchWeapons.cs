@@ -15,10 +15,6 @@ public class SwitchWeapons : MonoBehaviour
 
     private Player player;
 
-    public SwitchWeapons()
-    {
-    }
-
     public virtual void Awake()
     {
         // Player must sit on the root object itself, not on a child.
