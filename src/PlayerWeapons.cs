@@ -121,16 +121,12 @@ public class PlayerWeapons : MonoBehaviour
     /// </summary>
     public virtual void SelectWeapon(int index)
     {
-        int num = 0;
-        int childCount = transform.childCount;
-        int num2 = childCount;
-        while (num < num2)
+        for (int i = 0; i < transform.childCount; i++)
         {
-            if (num == index)
+            if (i == index)
             {
-                transform.GetChild(num).SendMessage("SwitchWeapon");
+                transform.GetChild(i).SendMessage("SwitchWeapon");
             }
-            num++;
         }
         // Runs after the switch, so every slot hides against the updated player.currentWeapon.
         BroadcastMessage("HideWeapons");
@@ -138,19 +134,14 @@ public class PlayerWeapons : MonoBehaviour
 
     public virtual void SelectCurrentWeapon(int weapon)
     {
-        SwitchWeapons[] componentsInChildren = GetComponentsInChildren<SwitchWeapons>();
-        SwitchWeapons[] array = componentsInChildren;
-        int num = 0;
-        int num2 = array.Length;
-        while (num < num2)
+        foreach (SwitchWeapons slot in GetComponentsInChildren<SwitchWeapons>())
         {
             // Matches either index, so the slot holding the weapon reacts whether it is that
             // slot's primary or secondary.
-            if (array[num].primaryIndex == weapon || array[num].secondaryIndex == weapon)
+            if (slot.primaryIndex == weapon || slot.secondaryIndex == weapon)
             {
-                array[num].transform.SendMessage("SwitchCurrentWeapon");
+                slot.transform.SendMessage("SwitchCurrentWeapon");
             }
-            num++;
         }
         BroadcastMessage("HideWeapons");
     }
@@ -171,17 +162,12 @@ public class PlayerWeapons : MonoBehaviour
     /// </summary>
     public virtual void ShowOptics()
     {
-        Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>();
-        Renderer[] array = componentsInChildren;
-        int num = 0;
-        int num2 = array.Length;
-        while (num < num2)
+        foreach (Renderer weaponRenderer in gameObject.GetComponentsInChildren<Renderer>())
         {
-            if (array[num].name != "laserSight")
+            if (weaponRenderer.name != "laserSight")
             {
-                array[num].enabled = false;
+                weaponRenderer.enabled = false;
             }
-            num++;
         }
     }
 
@@ -191,17 +177,12 @@ public class PlayerWeapons : MonoBehaviour
     /// </summary>
     public virtual void HideOptics()
     {
-        Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>();
-        Renderer[] array = componentsInChildren;
-        int num = 0;
-        int num2 = array.Length;
-        while (num < num2)
+        foreach (Renderer weaponRenderer in gameObject.GetComponentsInChildren<Renderer>())
         {
-            if (array[num].name != "laserSight")
+            if (weaponRenderer.name != "laserSight")
             {
-                array[num].enabled = true;
+                weaponRenderer.enabled = true;
             }
-            num++;
         }
     }
 }
