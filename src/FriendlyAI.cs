@@ -103,7 +103,7 @@ private float beforeShootTimer = -1;
 private float playerSearchTimer = -1;
 private float enemySearchTimer = -1;
 private float enemyDeadTimer = -1;
-private float angleToPlayer = 90;
+private float turnToPlayerAngle = 90;
 private bool playerDetection;
 private bool playerDetected;
 private bool reached;
@@ -408,12 +408,10 @@ IEnumerator GoTogether()
 		
 		if(CanSeeTarget(player, playerLostDistance))
 		{
-			Vector3 dirToPlayer = t.TransformDirection(Vector3.forward);
-			Vector3 ourPosDir = player.position - t.position;
-			ourPosDir.y = 0;
-			// This local holds the measured angle. this.angleToPlayer is the fixed 90° threshold
-			// above which the character turns to face the player.
-			float angleToPlayer = Vector3.Angle(ourPosDir, dirToPlayer);
+			Vector3 forward = t.TransformDirection(Vector3.forward);
+			Vector3 playerDirection = player.position - t.position;
+			playerDirection.y = 0;
+			float angleToPlayer = Vector3.Angle(playerDirection, forward);
 		
 			if(distanceToPlayer < minDistanceToPlayer)
 			{
@@ -421,7 +419,7 @@ IEnumerator GoTogether()
 				
 				aiAnim.SetSpeed(0);
 				
-				if(angleToPlayer > this.angleToPlayer) RotateTowards(player.position);
+				if(angleToPlayer > turnToPlayerAngle) RotateTowards(player.position);
 				
 				if(headLookControl != null) 
 				{
@@ -635,10 +633,10 @@ IEnumerator AttackPlayer () {
 			
 			lastVisibleEnemyPosition = closestEnemy.position;
 			
-			Vector3 dirToEnemy = t.TransformDirection(Vector3.forward);
-			Vector3 posToEnemy = lastVisibleEnemyPosition - t.position;
-			posToEnemy.y = 0;
-			float angleToEnemy = Vector3.Angle(posToEnemy, dirToEnemy);
+			Vector3 forward = t.TransformDirection(Vector3.forward);
+			Vector3 enemyDirection = lastVisibleEnemyPosition - t.position;
+			enemyDirection.y = 0;
+			float angleToEnemy = Vector3.Angle(enemyDirection, forward);
 
 			if(distanceToEnemy < moveOnRange)
 			{
@@ -697,7 +695,7 @@ IEnumerator AttackPlayer () {
 			{
 				// Steps back along the flattened enemy direction, scaled by how far inside 2 units
 				// the enemy is.
-				Vector3 wishPos = t.position - posToEnemy * (2 - distanceToEnemy);
+				Vector3 wishPos = t.position - enemyDirection * (2 - distanceToEnemy);
 				MoveBackwards(wishPos);
 			}
 		}
@@ -726,8 +724,8 @@ IEnumerator SearchPlayer (Transform target)
 	float searchTime = target == closestEnemy ? UnityEngine.Random.Range(searchTimeMin,searchTimeMax) : UnityEngine.Random.Range(60,120);
 	// For the first 3.2–5 s of the search (intuitiveSearchTime 4 × 0.8–1.25), the enemy's real
 	// position is tracked. After that the last tracked position is kept.
-	float intuitivePos = searchTime - UnityEngine.Random.Range(0.80f, 1.25f) * intuitiveSearchTime;
-	Vector3 defineSearchPos = new Vector3();
+	float intuitiveTimeout = searchTime - UnityEngine.Random.Range(0.80f, 1.25f) * intuitiveSearchTime;
+	Vector3 searchPosition = new Vector3();
 	
 	while(searchTime > 0)
 	{
@@ -740,9 +738,9 @@ IEnumerator SearchPlayer (Transform target)
 		
 		if(target == closestEnemy)
 		{
-			if(searchTime > intuitivePos) defineSearchPos = closestEnemy.position;
+			if(searchTime > intuitiveTimeout) searchPosition = closestEnemy.position;
 		}
-		else defineSearchPos = player.position;
+		else searchPosition = player.position;
 		
 		if(headLookControl != null) 
 		{
@@ -765,7 +763,7 @@ IEnumerator SearchPlayer (Transform target)
 		}
 
 		aiAnim.SetSpeed(aiAnim.aiMovement.runSpeed);
-		FindPath(defineSearchPos);
+		FindPath(searchPosition);
 		searchTime -= Time.deltaTime;
 		yield return null;
 	}
@@ -850,30 +848,30 @@ void RotateTowards(Vector3 position) {
 	// Stops movement so the character turns in place.
 	aiAnim.SetSpeed(0);
 	
-	Vector3 lookTargetPos = position - t.position;
-	lookTargetPos.y = 0;
+	Vector3 direction = position - t.position;
+	direction.y = 0;
 	
-	aiAnim.RotateTowards(lookTargetPos);
+	aiAnim.RotateTowards(direction);
 }
 
 // Move towards
 public virtual 
 void MoveTowards(Vector3 position) {
 	
-	Vector3 lookTargetPos = position - t.position;
-	lookTargetPos.y = 0;
+	Vector3 direction = position - t.position;
+	direction.y = 0;
 	
-	aiAnim.MoveTowards(lookTargetPos);
+	aiAnim.MoveTowards(direction);
 }
 
 // Move backwards
 public virtual 
 void MoveBackwards(Vector3 position) {
 	
-	Vector3 lookTargetPos = position - t.position;
-	lookTargetPos.y = 0;
+	Vector3 direction = position - t.position;
+	direction.y = 0;
 	
-	aiAnim.MoveBackwards(lookTargetPos);
+	aiAnim.MoveBackwards(direction);
 }
 
 public virtual 
@@ -910,20 +908,20 @@ public virtual
 GameObject FindClosest () {
 	
 	// Each call repeats the tag search and casts one linecast per enemy within attackRange.
-	GameObject[] gameObjects = GameObject.FindGameObjectsWithTag("Enemy");
+	GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
 	GameObject closest = null;
 	float minimumDistance = Mathf.Infinity;
 	Vector3 position = t.position;
 	
-	foreach(GameObject objs in gameObjects)
+	foreach(GameObject enemy in enemies)
 	{
-		Vector3 distance = objs.transform.position - position;
+		Vector3 offset = enemy.transform.position - position;
 		// Squared distances avoid a square root and keep the same ordering.
-		float curDistance = distance.sqrMagnitude;
+		float curDistance = offset.sqrMagnitude;
 		// Only enemies visible within attackRange count. The result is null when none are.
-		if(curDistance < minimumDistance && CanSeeTarget(objs.transform, attackRange))
+		if(curDistance < minimumDistance && CanSeeTarget(enemy.transform, attackRange))
 		{
-			closest = objs;
+			closest = enemy;
 			minimumDistance = curDistance;
 		}
 	}
