@@ -100,8 +100,6 @@ public class AnimalAI : MonoBehaviour
 
 	public virtual void Start ()
 	{
-		int b;
-		
 		t = GetComponent<Transform>();
 		a = GetComponent<Animation>();
 		initialPosition = t.position;
@@ -169,7 +167,7 @@ public class AnimalAI : MonoBehaviour
 
 		if (animalIdle.idleAnim.Length != 0)
 		{
-			for (b = 0 ; b < animalIdle.idleAnim.Length; b++)
+			for (int b = 0 ; b < animalIdle.idleAnim.Length; b++)
 			{
 				if (animalIdle.idleAnim[b] != null)
 				{
@@ -510,18 +508,18 @@ public class AnimalAI : MonoBehaviour
 		if (!enabled)
 			return;
 			
-		Vector3 b;
+		Vector3 projected;
 		
 		if (usePathfinding == AnimalPathType.Internal)
 		{
 			// Destinations are dropped up to 50 units onto gridProjectionMask ground, so points in
 			// the air map onto walkable surfaces.
-			b = GridProjection(destination, 50.0f);
+			projected = GridProjection(destination, 50.0f);
 			// The agent does not move the body, so it is kept where the body is.
 			agent.nextPosition = t.position;
 			if (Time.time > internalRepathTimer)
 			{
-				agent.destination = b;
+				agent.destination = projected;
 				// The destination is re-sent at a jittered interval. Between re-sends, the body
 				// heads for the agent's current steering corner.
 				internalRepathTimer = Time.time + Random.Range(0.75f, 1.25f) * internalRepathRate;
@@ -534,8 +532,8 @@ public class AnimalAI : MonoBehaviour
 		}
 		else if (usePathfinding == AnimalPathType.AStar)
 		{
-			b = GridProjection(destination, 50.0f);
-			SendMessage("TargetPosition", b, SendMessageOptions.DontRequireReceiver);
+			projected = GridProjection(destination, 50.0f);
+			SendMessage("TargetPosition", projected, SendMessageOptions.DontRequireReceiver);
 			MoveTowards(currentWaypoint);
 		}
 		else
@@ -662,9 +660,9 @@ public class AnimalAI : MonoBehaviour
 			// Flee time is shorter under water, at 2 to 4 seconds. danger is cleared when the
 			// timer runs out. The early !danger test keeps overlapping flee coroutines from
 			// stacking.
-			float t = !underWater ? minFleeTime : Random.Range(2f, 4f);
+			float timeout = !underWater ? minFleeTime : Random.Range(2f, 4f);
 			
-			while (t > 0)
+			while (timeout > 0)
 			{
 				danger = true;
 				
@@ -674,9 +672,9 @@ public class AnimalAI : MonoBehaviour
 					panicTimer = Time.time + Random.Range(0.75f, 1.25f) * panicInterval;
 				}
 				
-				t -= Time.deltaTime;
+				timeout -= Time.deltaTime;
 				
-				if (t <= 0)
+				if (timeout <= 0)
 					danger = false;
 					
 				yield return null;
@@ -686,7 +684,6 @@ public class AnimalAI : MonoBehaviour
 	
 	public virtual IEnumerator GoTogether ()
 	{
-		int i;
 		reached = false;
 		
 		while (true)
@@ -715,7 +712,7 @@ public class AnimalAI : MonoBehaviour
 			{
 				headLookControl.targetTransform = player;
 			
-				for (i = 0; i < headLookControl.segments.Length; i++)
+				for (int i = 0; i < headLookControl.segments.Length; i++)
 					headLookControl.segments[i].effect = Mathf.Lerp(headLookControl.segments[i].effect, headLookControl.segments[i].useForAiming ? 0.0f : 1.0f, Time.deltaTime * 3.0f);
 			}
 			
@@ -963,22 +960,22 @@ public class AnimalAI : MonoBehaviour
 		}
 	}
 	
-	public virtual IEnumerator SearchPlayer (Transform @object)
+	public virtual IEnumerator SearchPlayer (Transform searchTarget)
 	{
 		// Searching for an object other than the current target, such as the followed player,
 		// lasts 60 to 119 whole seconds, because the integer overload of Random.Range is used.
-		float targetSearchTime = @object != target ? Random.Range(60, 120) : Random.Range(searchTimeMin, searchTimeMax);
+		float targetSearchTime = searchTarget != target ? Random.Range(60, 120) : Random.Range(searchTimeMin, searchTimeMax);
 		// For the first intuitiveSearchTime seconds or so, the target's live position is tracked.
 		// After that the last known position is kept.
 		var targetSearchTimeThreshold = targetSearchTime - Random.Range(0.8f, 1.25f) * intuitiveSearchTime;
-		Vector3 pos = Vector3.zero;
+		Vector3 searchPosition = Vector3.zero;
 		
 		while (targetSearchTime > 0)
 		{
-			if (@object == null || !@object.gameObject.activeInHierarchy || danger)
+			if (searchTarget == null || !searchTarget.gameObject.activeInHierarchy || danger)
 				yield break;
 				
-			if (friendly && @object == player && (CanSeeTarget(player, sightRange) || !(Vector3.Distance(t.position, player.position) <= sightRange)))
+			if (friendly && searchTarget == player && (CanSeeTarget(player, sightRange) || !(Vector3.Distance(t.position, player.position) <= sightRange)))
 				yield break;
 			
 			if (FindClosest() != null)
@@ -990,30 +987,30 @@ public class AnimalAI : MonoBehaviour
 				
 			// While searching a non-target object, the player's position is used, not the
 			// object's.
-			if (@object == target)
+			if (searchTarget == target)
 			{
 				if (targetSearchTime > targetSearchTimeThreshold)
-					pos = target.position;
+					searchPosition = target.position;
 			}
 			else
-				pos = player.position;
+				searchPosition = player.position;
 			
 			if (headLookControl != null)
 			{
-				headLookControl.targetTransform = @object;
+				headLookControl.targetTransform = searchTarget;
 			
 				for (int i = 0; i < headLookControl.segments.Length; i++)
 					headLookControl.segments[i].effect = Mathf.Lerp(headLookControl.segments[i].effect, headLookControl.segments[i].useForAiming ? 0.0f : 1.0f, Time.deltaTime * 3.0f);
 			}
 			
-			if (@object == target && barkSound.Length != 0 && Time.time > barkTimer && !attack && !playing)
+			if (searchTarget == target && barkSound.Length != 0 && Time.time > barkTimer && !attack && !playing)
 			{
 				StartCoroutine(PlaySounds(barkSound[Random.Range(0, barkSound.Length)], vol));
 				barkTimer = Time.time + Random.Range(0.75f, 1.25f) * barkInterval;
 			}
 			
 			SetSpeed(animalMovement.runSpeed);
-			FindPath(pos);
+			FindPath(searchPosition);
 			targetSearchTime -= Time.deltaTime;
 			yield return null;
 		}
@@ -1116,8 +1113,8 @@ public class AnimalAI : MonoBehaviour
 		// target, so the next waypoint is the one most away from it.
 		var forward = !(target != null && danger && !underWater) ? t.TransformDirection(Vector3.forward) : t.position - target.position;
 			
-		AutoWayPoint closest = currentWaypoint;
-		var furthest = -10.0f;
+		AutoWayPoint best = currentWaypoint;
+		var bestDot = -10.0f;
 		// While patrolling, only connected waypoints are candidates. In danger, every waypoint is.
 		// If no other candidate exists, the current one is returned.
 		IEnumerable candidates = !danger ? currentWaypoint.connected : AutoWayPoint.waypoints;
@@ -1125,41 +1122,41 @@ public class AnimalAI : MonoBehaviour
 		foreach (AutoWayPoint waypoint in candidates)
 		{
 			Vector3 direction = (waypoint.transform.position - t.position).normalized;
-			float test = Vector3.Dot(direction, forward);
+			float dot = Vector3.Dot(direction, forward);
 			
-			if (test > furthest && waypoint != currentWaypoint)
+			if (dot > bestDot && waypoint != currentWaypoint)
 			{
-				furthest = test;
-				closest = waypoint;
+				bestDot = dot;
+				best = waypoint;
 			}
 		}
 
-		return closest;
+		return best;
 	}
 	
 	public virtual GameObject FindClosest ()
 	{
-		var l = new List<GameObject>();
+		var candidates = new List<GameObject>();
 		
 		if (!friendly)
 		{
 			if (LevelStatus.playerObject != null)
-				l.Add(LevelStatus.playerObject);
+				candidates.Add(LevelStatus.playerObject);
 
 			foreach (GameObject go in GameObject.FindGameObjectsWithTag("Friend"))
-				l.Add(go);
+				candidates.Add(go);
 		}
 		else
 		{
 			foreach (GameObject go in GameObject.FindGameObjectsWithTag("Enemy"))
-				l.Add(go);
+				candidates.Add(go);
 		}
 		
 		GameObject closest = null;
 		var distance = Mathf.Infinity;
 		var position = t.position;
 		
-		foreach (GameObject go in l)
+		foreach (GameObject go in candidates)
 		{
 			var diff = go.transform.position - position;
 			var curDistance = diff.sqrMagnitude;
