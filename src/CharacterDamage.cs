@@ -219,11 +219,11 @@ public class CharacterDamage : MonoBehaviour
 		
 		if(deadReplacement!=null)
 		{
-			Transform d = Spawner.Spawn(deadReplacement.gameObject, t.position, t.rotation).transform;
+			Transform corpse = Spawner.Spawn(deadReplacement.gameObject, t.position, t.rotation).transform;
 			// The corpse copies the pose of every matching child by name, so it starts where the
 			// live body was.
-			CopyTransformsRecurse(t, d);
-			d.BroadcastMessage("SelectWeapon", weaponIndex, SendMessageOptions.DontRequireReceiver);
+			CopyTransformsRecurse(t, corpse);
+			corpse.BroadcastMessage("SelectWeapon", weaponIndex, SendMessageOptions.DontRequireReceiver);
 		}
 		
 		if(!respawn)
@@ -247,12 +247,12 @@ public class CharacterDamage : MonoBehaviour
 		
 		// Only yaw is taken from the checkpoint; pitch and roll keep their current values.
 		t.position = Respawn.currentRespawn.transform.position;
-		float y = Respawn.currentRespawn.transform.rotation.eulerAngles.y;
-		Quaternion q = t.rotation;
-		Vector3 v = q.eulerAngles;
-		v.y = y;
-		q.eulerAngles = v;
-		t.rotation = q;
+		float respawnYaw = Respawn.currentRespawn.transform.rotation.eulerAngles.y;
+		Quaternion rotation = t.rotation;
+		Vector3 angles = rotation.eulerAngles;
+		angles.y = respawnYaw;
+		rotation.eulerAngles = angles;
+		t.rotation = rotation;
 		
 		yield return new WaitForSeconds(respawnTime);
 		
@@ -275,9 +275,9 @@ public class CharacterDamage : MonoBehaviour
 		
 		if(controller!=null) controller.detectCollisions = true;
 		
-		AudioSource[] s = GetComponentsInChildren<AudioSource>(true);
-		foreach(var i in s)
-			i.pitch = 1;
+		AudioSource[] audios = GetComponentsInChildren<AudioSource>(true);
+		foreach(var source in audios)
+			source.pitch = 1;
 		
 		// Health is restored before isDead clears, so no damage lands in between.
 		hitPoints = maximumHitPoints;
@@ -296,56 +296,56 @@ public class CharacterDamage : MonoBehaviour
 	
 	public virtual IEnumerator CheckCollisions()
 	{
-		var gos = new List<Transform>();
-		var cos = new List<Transform>();
+		var characters = new List<Transform>();
+		var overlapping = new List<Transform>();
 		
-		var gofs = GameObject.FindGameObjectsWithTag("Friend");
-		foreach(var i in gofs)
-			gos.Add(i.transform.root);
+		var friends = GameObject.FindGameObjectsWithTag("Friend");
+		foreach(var friend in friends)
+			characters.Add(friend.transform.root);
 		
-		var goes = GameObject.FindGameObjectsWithTag("Enemy");
-		foreach(var i in goes)
-			gos.Add(i.transform.root);
+		var enemies = GameObject.FindGameObjectsWithTag("Enemy");
+		foreach(var enemy in enemies)
+			characters.Add(enemy.transform.root);
 		
 		// Runs on enable to separate characters that start within one unit horizontally of this
 		// one.
-		if(gos.Count==0)
+		if(characters.Count==0)
 			yield break;
 		
-		foreach(Transform go in gos)
-		if(go!=t && go.collider!=null)
+		foreach(Transform character in characters)
+		if(character!=t && character.collider!=null)
 		{
-			Vector3 diff = go.position;
-			diff.y = t.position.y;
+			Vector3 flatPosition = character.position;
+			flatPosition.y = t.position.y;
 			// Distance ignores height by moving the other position to this y.
-			if(Vector3.Distance(t.position, diff)<=1)
+			if(Vector3.Distance(t.position, flatPosition)<=1)
 			{
-				Physics.IgnoreCollision(go.collider, this.collider, true);
-				cos.Add(go);
+				Physics.IgnoreCollision(character.collider, this.collider, true);
+				overlapping.Add(character);
 			}
 		}
 		
-		if(cos.Count==0)
+		if(overlapping.Count==0)
 			yield break;
 		
-		while(cos.Count>0)
+		while(overlapping.Count>0)
 		{
-			for(int i=0; i<cos.Count; i++)
-			if(cos[i]!=null)
+			for(int i=0; i<overlapping.Count; i++)
+			if(overlapping[i]!=null)
 			{
-				Vector3 dir = cos[i].position;
-				dir.y = t.position.y;
-				if(Vector3.Distance(t.position, dir)>1)
+				Vector3 flatPosition = overlapping[i].position;
+				flatPosition.y = t.position.y;
+				if(Vector3.Distance(t.position, flatPosition)>1)
 				{
-					if(cos[i].gameObject.activeSelf)
-						Physics.IgnoreCollision(cos[i].collider, this.collider, false);
+					if(overlapping[i].gameObject.activeSelf)
+						Physics.IgnoreCollision(overlapping[i].collider, this.collider, false);
 					// Removing inside the loop skips the next element this pass; it is checked on
 					// the next pass after 0.3 seconds.
-					cos.RemoveAt(i);
+					overlapping.RemoveAt(i);
 				}
 			}
 			else
-				cos.RemoveAt(i);
+				overlapping.RemoveAt(i);
 			
 			yield return new WaitForSeconds(0.3f);
 		}
@@ -359,9 +359,9 @@ public class CharacterDamage : MonoBehaviour
 		if(hide == true)
 			coms = GetComponents<Behaviour>();
 		
-		foreach(var i in coms)
-			if(i!=this)
-				i.enabled = !hide;
+		foreach(var com in coms)
+			if(com!=this)
+				com.enabled = !hide;
 		
 		for(int j=0; j<t.childCount; j++)
 			t.GetChild(j).gameObject.SetActive(!hide);
@@ -386,9 +386,9 @@ public class CharacterDamage : MonoBehaviour
 		for(int i=0; i<dst.childCount; i++)
 		{
 			Transform child = dst.GetChild(i);
-			Transform c = src.Find(child.name);
-			if(c!=null)
-				CopyTransformsRecurse(c, child);
+			Transform curSrc = src.Find(child.name);
+			if(curSrc!=null)
+				CopyTransformsRecurse(curSrc, child);
 		}
 	}
 	
