@@ -384,26 +384,26 @@ public class Player : MonoBehaviour {
             controller.detectCollisions = false;
         }
         if (playerHealth.deadReplacement) {
-            Transform go;
+            Transform corpse;
             if ((fpsAnim != null)) {
                 // The first-person corpse is raised by deadOffsetY. The third-person corpse copies
                 // the player's pose instead.
-                go = Spawner.Spawn(playerHealth.deadReplacement.gameObject, (t.position + (Vector3.up * playerHealth.deadOffsetY)), t.rotation).GetComponent<Transform>();
-                go.BroadcastMessage("SwitchView", false, SendMessageOptions.DontRequireReceiver);
+                corpse = Spawner.Spawn(playerHealth.deadReplacement.gameObject, (t.position + (Vector3.up * playerHealth.deadOffsetY)), t.rotation).GetComponent<Transform>();
+                corpse.BroadcastMessage("SwitchView", false, SendMessageOptions.DontRequireReceiver);
             }
             else {
-                go = Spawner.Spawn(playerHealth.deadReplacement.gameObject, t.position, t.rotation).GetComponent<Transform>();
-                go.BroadcastMessage("SwitchView", tpsCam.startThirdPerson, SendMessageOptions.DontRequireReceiver);
-                CopyTransformsRecurse(t, go);
+                corpse = Spawner.Spawn(playerHealth.deadReplacement.gameObject, t.position, t.rotation).GetComponent<Transform>();
+                corpse.BroadcastMessage("SwitchView", tpsCam.startThirdPerson, SendMessageOptions.DontRequireReceiver);
+                CopyTransformsRecurse(t, corpse);
             }
-            go.BroadcastMessage("SelectWeapon", currentWeapon, SendMessageOptions.DontRequireReceiver);
-            levelStateMachine.ChangeCamera(go.GetComponentInChildren(typeof(Camera)).gameObject);
+            corpse.BroadcastMessage("SelectWeapon", currentWeapon, SendMessageOptions.DontRequireReceiver);
+            levelStateMachine.ChangeCamera(corpse.GetComponentInChildren(typeof(Camera)).gameObject);
             // On the last life the corpse loses its timed destructor and stays visible through
             // game over. Otherwise Awake set its timeout to deadTime, so it vanishes as the player
             // reappears.
             if (((playerHealth.lives <= 0) 
-                        && (go.GetComponent(typeof(TimedObjectDestructor)) != null))) {
-                Destroy(go.GetComponent(typeof(TimedObjectDestructor)));
+                        && (corpse.GetComponent(typeof(TimedObjectDestructor)) != null))) {
+                Destroy(corpse.GetComponent(typeof(TimedObjectDestructor)));
             }
         }
         if (playerHealth.deathHidesGUI) {
@@ -588,8 +588,8 @@ public class Player : MonoBehaviour {
 
     public virtual void HideGUI(bool hide) {
         hideGUI = hide;
-        HideGuiWhenPaused[] go = FindObjectsOfType(typeof(HideGuiWhenPaused)) as HideGuiWhenPaused[];
-        foreach (HideGuiWhenPaused hider in go) {
+        HideGuiWhenPaused[] hiders = FindObjectsOfType(typeof(HideGuiWhenPaused)) as HideGuiWhenPaused[];
+        foreach (HideGuiWhenPaused hider in hiders) {
             hider.DidPause(hide);
         }
     }
@@ -680,15 +680,15 @@ public class Player : MonoBehaviour {
             return;
         }
         ActivateWeapon(index, false, false);
-        Rigidbody go = Spawner.Spawn(weapons[index].droppableWeapon.gameObject, weapons[index].dropPosition.position, weapons[index].dropPosition.rotation).GetComponent<Rigidbody>();
+        Rigidbody pickup = Spawner.Spawn(weapons[index].droppableWeapon.gameObject, weapons[index].dropPosition.position, weapons[index].dropPosition.rotation).GetComponent<Rigidbody>();
         // Inherits the player's movement plus a forward throw of 0.8–1.25 × dropSpeed; a dropSpeed
         // of 4 gives 3.2–5 units per second.
-        go.velocity = (controller.velocity + (t.forward * (UnityEngine.Random.Range(0.8f, 1.25f) * weapons[index].dropSpeed)));
+        pickup.velocity = (controller.velocity + (t.forward * (UnityEngine.Random.Range(0.8f, 1.25f) * weapons[index].dropSpeed)));
         // The dropped pickup carries no ammo.
-        go.BroadcastMessage("SetAmount", 0, SendMessageOptions.DontRequireReceiver);
+        pickup.BroadcastMessage("SetAmount", 0, SendMessageOptions.DontRequireReceiver);
         // The pickup ignores the player's collider for 2 s so it clears the body before it can
         // collide.
-        StartCoroutine(HandleCollisions(go.gameObject));
+        StartCoroutine(HandleCollisions(pickup.gameObject));
         if ((doSelect == false)) {
             return;
         }
