@@ -450,20 +450,20 @@ public class AIAnimation : MonoBehaviour {
         StopIdle();
 
         // The hit direction is reversed to point at the attacker and flattened to the horizontal.
-        Vector3 attackerPos = - damageInfo.direction;
-        attackerPos.y = 0.0f;
-        attackerPos = attackerPos.normalized;
+        Vector3 attackerDirection = - damageInfo.direction;
+        attackerDirection.y = 0.0f;
+        attackerDirection = attackerDirection.normalized;
 
         /// Push away from the attacker
-        controller.Move(controller.velocity * Time.deltaTime - attackerPos * aiDamage.impactForce);
+        controller.Move(controller.velocity * Time.deltaTime - attackerDirection * aiDamage.impactForce);
 
-        attackerPos = t.InverseTransformDirection(attackerPos);
+        attackerDirection = t.InverseTransformDirection(attackerDirection);
         if (cd.hitPoints <= 0 || aiDamage.stopOnImpact) cm.canControl = false; /// Can't control on impact
 
         // The larger local axis decides the side. For example, a local (0.3, 0, -0.8) counts as a
         // hit from behind.
-        if (Mathf.Abs(attackerPos.z) >= Mathf.Abs(attackerPos.x)) {
-            if (attackerPos.z > 0) {
+        if (Mathf.Abs(attackerDirection.z) >= Mathf.Abs(attackerDirection.x)) {
+            if (attackerDirection.z > 0) {
                 if (cd.hitPoints > 0) aiDamage.damageAnimation = !heavyImpact ? a["impactFront" + Random.Range(0, aiDamage.impactFront.Length)].clip : a["impactHeavyFront" + Random.Range(0, aiDamage.impactHeavyFront.Length)].clip;
                 else if (aiDamage.deathFront.Length != 0) aiDamage.damageAnimation = a["deathFront" + Random.Range(0, aiDamage.deathFront.Length)].clip;
             } else {
@@ -471,7 +471,7 @@ public class AIAnimation : MonoBehaviour {
                 else if (aiDamage.deathFront.Length != 0) aiDamage.damageAnimation = a["deathBack" + Random.Range(0, aiDamage.deathBack.Length)].clip;
             }
         } else {
-            if (attackerPos.x < 0) {
+            if (attackerDirection.x < 0) {
                 if (cd.hitPoints > 0) aiDamage.damageAnimation = !heavyImpact ? a["impactLeft" + Random.Range(0, aiDamage.impactLeft.Length)].clip : a["impactHeavyLeft" + Random.Range(0, aiDamage.impactHeavyLeft.Length)].clip;
                 else if (aiDamage.deathFront.Length != 0) aiDamage.damageAnimation = a["deathLeft" + Random.Range(0, aiDamage.deathLeft.Length)].clip;
             } else {
