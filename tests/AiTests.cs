@@ -25,7 +25,7 @@ public class AiTests
     static bool Heard(Component c, string name) { return c.audio.oneShots.Exists(s => s.name == name) || c.audio.clip != null && c.audio.clip.name == name; }
 
     [Fact]
-    public void E1_EnemyPatrol()
+    public void EnemyPatrol()
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -47,7 +47,7 @@ public class AiTests
     }
 
     [Fact]
-    public void E2_EnemyAttack()
+    public void EnemyAttack()
     {
         EnemyAI e = null; Player p = null;
         Host.Load(() =>
@@ -75,7 +75,7 @@ public class AiTests
     }
 
     [Fact]
-    public void E2_BacksOffInsideTwoUnits()
+    public void BacksOffInsideTwoUnits()
     {
         EnemyAI e = null; Player p = null;
         Host.Load(() => { p = World(new Vector3(0, 1, 1.5f)); e = Ai<EnemyAI>(Vector3.zero); });
@@ -84,7 +84,7 @@ public class AiTests
     }
 
     [Fact]
-    public void E3_EnemySearch()
+    public void EnemySearch()
     {
         EnemyAI e = null; GameObject wall = null;
         Host.Load(() =>
@@ -105,7 +105,7 @@ public class AiTests
     }
 
     [Fact]
-    public void E4_EnemyFlee()
+    public void EnemyFlee()
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -127,7 +127,7 @@ public class AiTests
     [Theory]
     [InlineData(EnemyPathType.Internal)]
     [InlineData(EnemyPathType.AStar)]
-    public void E5_Pathfinding(EnemyPathType type)
+    public void Pathfinding(EnemyPathType type)
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -146,7 +146,7 @@ public class AiTests
     }
 
     [Fact]
-    public void F1_FriendFollowsPlayer()
+    public void FriendFollowsPlayer()
     {
         FriendlyAI f = null; Player p = null;
         Host.Load(() =>
@@ -173,7 +173,7 @@ public class AiTests
     }
 
     [Fact]
-    public void F2_FriendFights()
+    public void FriendFights()
     {
         FriendlyAI f = null; EnemyAI e = null;
         Host.Load(() =>
@@ -198,7 +198,7 @@ public class AiTests
     }
 
     [Fact]
-    public void F3_FriendConversation()
+    public void FriendConversation()
     {
         FriendlyAI f = null; Player p = null;
         Host.Load(() =>
@@ -224,7 +224,7 @@ public class AiTests
     }
 
     [Fact]
-    public void A1_AnimalPatrol()
+    public void AnimalPatrol()
     {
         AnimalAI a = null;
         Host.Load(() =>
@@ -243,7 +243,7 @@ public class AiTests
     }
 
     [Fact]
-    public void A2_HostileAnimalAttack()
+    public void HostileAnimalAttack()
     {
         AnimalAI a = null;
         Host.Load(() =>
@@ -266,7 +266,7 @@ public class AiTests
     }
 
     [Fact]
-    public void A3_FriendlyAnimal()
+    public void FriendlyAnimal()
     {
         AnimalAI a = null; EnemyAI e = null;
         Host.Load(() =>
@@ -286,7 +286,7 @@ public class AiTests
     }
 
     [Fact]
-    public void A4_AnimalFlee()
+    public void AnimalFlee()
     {
         AnimalAI a = null;
         Host.Load(() =>
@@ -306,7 +306,7 @@ public class AiTests
     }
 
     [Fact]
-    public void D3_NpcUnderwater()
+    public void NpcUnderwater()
     {
         EnemyAI e = null; UnderwaterEffects water = null;
         Host.Load(() =>
@@ -335,7 +335,7 @@ public class AiTests
     }
 
     [Fact]
-    public void D4_NpcOverlap()
+    public void NpcOverlap()
     {
         EnemyAI a = null, b = null;
         Host.Load(() =>
@@ -359,7 +359,7 @@ public class AiTests
     [InlineData(2, false, 100)]
     [InlineData(12, true, 50)]
     [InlineData(20, true, 0)]
-    public void N1_AiJumpAndFall(float height, bool landingSound, float hitPoints)
+    public void AiJumpAndFall(float height, bool landingSound, float hitPoints)
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -380,7 +380,7 @@ public class AiTests
     }
 
     [Fact]
-    public void N2_AiWithoutLocomotion()
+    public void AiWithoutLocomotion()
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -410,7 +410,7 @@ public class AiTests
     }
 
     [Fact]
-    public void N3_AiReload()
+    public void AiReload()
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -435,7 +435,7 @@ public class AiTests
     }
 
     [Fact]
-    public void N4_AiLeftHand()
+    public void AiLeftHand()
     {
         EnemyAI e = null;
         Host.Load(() =>
@@ -465,7 +465,7 @@ public class AiTests
     }
 
     [Fact]
-    public void N5_HeadLook()
+    public void HeadLook()
     {
         HeadLookController h = null;
         Host.Load(() =>

@@ -14,7 +14,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P1_WeaponByKey() {
+	public void WeaponByKey() {
 		var l = PlayerLevel.Load();
 		Press("2");
 		Assert.Equal(3, l.player.currentWeapon);
@@ -30,7 +30,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P2_WeaponScroll() {
+	public void WeaponScroll() {
 		var l = PlayerLevel.Load();
 		Screen.lockCursor = true;
 		Input.SetAxis("Mouse ScrollWheel", -1);
@@ -45,7 +45,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P3_SwitchPair() {
+	public void SwitchPair() {
 		var l = PlayerLevel.Load();
 		Press("SwitchWeapon");
 		Assert.Equal(2, l.player.currentWeapon);
@@ -57,7 +57,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P4_FireAndReload() {
+	public void FireAndReload() {
 		var l = PlayerLevel.Load();
 		UniversalGun gun = l.guns[1];
 		Press("Fire1");
@@ -76,7 +76,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P5_Scope() {
+	public void Scope() {
 		var l = PlayerLevel.Load();
 		Press("2");
 		Press("Fire2");
@@ -92,7 +92,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P6_PlayerDamage() {
+	public void PlayerDamage() {
 		var l = PlayerLevel.Load();
 		l.player.SendMessage("ApplyDamage", Hit(30, Vector3.forward));
 		l.player.SendMessage("ApplyDamage", Hit(5, Vector3.forward));
@@ -111,7 +111,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P6_HudWithTheDefaultWeapons() {
+	public void HudWithTheDefaultWeapons() {
 		Player p = null;
 		Host.Load(() => {
 			p = AiLevel.World(Vector3.up);
@@ -125,7 +125,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P7_Regeneration() {
+	public void Regeneration() {
 		var l = PlayerLevel.Load();
 		l.health.hitPoints = 50;
 		Host.Run(1);
@@ -135,7 +135,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P8_Underwater() {
+	public void Underwater() {
 		var l = PlayerLevel.Load();
 		l.water.waterLevel = 10;
 		Host.Run(1);
@@ -155,7 +155,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P9_DeathAndRespawn() {
+	public void DeathAndRespawn() {
 		var l = PlayerLevel.Load();
 		Player p = l.player;
 		p.transform.position = new Vector3(0, 1, -3);
@@ -184,7 +184,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P10_Checkpoint() {
+	public void Checkpoint() {
 		var l = PlayerLevel.Load();
 		Assert.Same(l.start, Respawn.currentRespawn);
 		Input.SetAxis("Horizontal", 1);
@@ -193,7 +193,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P11_DropWeapon() {
+	public void DropWeapon() {
 		var l = PlayerLevel.Load();
 		l.player.Drop(3, true);
 		var pickup = PlayerLevel.Find<Rigidbody>("Pickup(Clone)");
@@ -207,7 +207,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P12_ItemsScoreLevelEnd() {
+	public void ItemsScoreLevelEnd() {
 		var l = PlayerLevel.Load();
 		l.player.SendMessage("FoundItem", 2);
 		l.enemy.SendMessage("ApplyDamage", Hit(200, Vector3.zero));
@@ -223,7 +223,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P13_PushBodies() {
+	public void PushBodies() {
 		var l = PlayerLevel.Load();
 		Input.SetAxis("Horizontal", -1);
 		Host.Run(0.24f); // the first frame against the crate, 2 units left
@@ -232,7 +232,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void P14_InfoActionPath() {
+	public void InfoActionPath() {
 		var l = PlayerLevel.Load();
 		GUIText info = l.gui.infoTextGUI;
 		l.player.InfoText("Hello");
@@ -253,7 +253,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void D1_NpcDamageAndDeath() {
+	public void NpcDamageAndDeath() {
 		var l = PlayerLevel.Load();
 		CharacterDamage e = l.enemy;
 		e.SendMessage("ApplyDamage", Hit(10, Vector3.forward));
@@ -270,7 +270,7 @@ public class PlayerTests : System.IDisposable {
 	}
 
 	[Fact]
-	public void D2_NpcRespawn() {
+	public void NpcRespawn() {
 		var l = PlayerLevel.Load();
 		CharacterDamage e = l.enemy;
 		e.respawn = true;
@@ -288,7 +288,7 @@ public class PlayerTests : System.IDisposable {
 		Assert.True(l.start.audio.isPlaying);
 	}
 
-	// Rules the jobs rest on.
+	// Rules the tests above rest on.
 
 	[Theory]
 	[InlineData(100, 21, true)] // a hit over 20% of the maximum
