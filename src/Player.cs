@@ -122,14 +122,10 @@ public class Player : MonoBehaviour {
         }
         if ((playerGUI.scopeGUI != null)) {
             if ((playerGUI.scopeGUI.texture != null)) {
-                int textureWidth = playerGUI.scopeGUI.texture.width;
-                Rect widthInset = playerGUI.scopeGUI.pixelInset;
-                widthInset.width = textureWidth;
-                playerGUI.scopeGUI.pixelInset = widthInset;
-                int textureHeight = playerGUI.scopeGUI.texture.height;
-                Rect heightInset = playerGUI.scopeGUI.pixelInset;
-                heightInset.height = textureHeight;
-                playerGUI.scopeGUI.pixelInset = heightInset;
+                Rect textureInset = playerGUI.scopeGUI.pixelInset;
+                textureInset.width = playerGUI.scopeGUI.texture.width;
+                textureInset.height = playerGUI.scopeGUI.texture.height;
+                playerGUI.scopeGUI.pixelInset = textureInset;
             }
             // For example, a 512×256 scope texture gives an aspect of 2.
             playerGUI.scopeAspect = (playerGUI.scopeGUI.pixelInset.width / playerGUI.scopeGUI.pixelInset.height);
@@ -498,9 +494,8 @@ public class Player : MonoBehaviour {
         float barHealth = Mathf.Clamp01((playerHealth.hitPoints / playerHealth.maximumHitPoints));
         float barOxigen = Mathf.Clamp01((playerHealth.oxigenAmount / playerHealth.maxOxigenAmount));
         if ((playerGUI.healthGUI != null)) {
-            float healthXMax = (playerGUI.healthGUI.pixelInset.xMin + (playerGUI.healthGUIWidth * barHealth));
             Rect healthInset = playerGUI.healthGUI.pixelInset;
-            healthInset.xMax = healthXMax;
+            healthInset.xMax = (healthInset.xMin + (playerGUI.healthGUIWidth * barHealth));
             playerGUI.healthGUI.pixelInset = healthInset;
         }
         if ((playerGUI.oxigenGUI != null)) {
@@ -514,9 +509,8 @@ public class Player : MonoBehaviour {
                 else {
                     playerGUI.oxigenGUI.enabled = true;
                 }
-                float oxigenXMax = (playerGUI.oxigenGUI.pixelInset.xMin + (playerGUI.oxigenGUIWidth * barOxigen));
                 Rect oxigenInset = playerGUI.oxigenGUI.pixelInset;
-                oxigenInset.xMax = oxigenXMax;
+                oxigenInset.xMax = (oxigenInset.xMin + (playerGUI.oxigenGUIWidth * barOxigen));
                 playerGUI.oxigenGUI.pixelInset = oxigenInset;
             }
             else {
